@@ -6,7 +6,6 @@ namespace CyvoDor
    using System.Windows.Forms;
    using System.Security.Principal;
 
-   using Cryptography2.Dss;
    using Cryptography2.Certificates;
 
    public class FormEditTSA : Form

@@ -10,7 +10,6 @@ using Cryptography2;
 using Cryptography2.CRLs;
 using Cryptography2.Certificates;
 using Cryptography2.XAdES;
-using Cryptography2.TimeStamping;
 using Cryptography2.CertificatesStore;
 
 using System.Security.Cryptography;
@@ -3414,7 +3413,7 @@ namespace CyvoDor
 					break;
 			}
 
-			if(timeStampStatus != SignatureAttributesStatus.NoExist)
+			if(timeStampStatus != SignatureAttributesStatus.NotExist)
 			{
 				switch(timeStampStatus)
 				{

@@ -211,7 +211,7 @@ namespace CyvoDor
                 if (this.backgroundWorkerSign.CancellationPending) return;
 
                 // Zapis na dysku.
-                if (this.status == SignProcessStatus.Success)
+                if (this.status == SignProcessStatus.Valid)
                 {
                     if (FileIO.FileXmlWrite(this.document, this.file) == false)
                     {
@@ -221,7 +221,7 @@ namespace CyvoDor
                     if (this.backgroundWorkerSign.CancellationPending) return;
                 }
 
-                if (this.status != SignProcessStatus.Success)
+                if (this.status != SignProcessStatus.Valid)
                 {
                     MessageBox.Show(Signature.StatusFriendlyName(status, this.file), "Błąd podpisywania", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     this.buttonCancel_Click(sender, e);
@@ -235,7 +235,7 @@ namespace CyvoDor
             }
             catch
             {
-                this.status = this.signerRSACryptoServiceProvider != null ? SignProcessStatus.SignatureFailt : SignProcessStatus.InitSecurityEnviromentFailt;
+                this.status = this.signerRSACryptoServiceProvider != null ? SignProcessStatus.SignFailt : SignProcessStatus.GetCspHandlerFailt;
                 MessageBox.Show(Signature.StatusFriendlyName(status, this.file), "Błąd podpisywania", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.buttonCancel_Click(sender, e);
             }
@@ -246,7 +246,7 @@ namespace CyvoDor
         /// </summary>
         private void backgroundWorkerSign_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            if (this.status == SignProcessStatus.Success)
+            if (this.status == SignProcessStatus.Valid)
             {
                 this.OnRefreshProgress("", 1, this.signatureWithTimeStamp ? 1 : 0);
                 this.progressBarSign.Style = ProgressBarStyle.Blocks;

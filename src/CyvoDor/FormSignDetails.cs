@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using Cryptography2;
 using Cryptography2.Certificates;
 using Cryptography2.XAdES;
-using Cryptography2.CAdES;
 using System.Security.Cryptography.Xml;
 using System.Text;
 

@@ -821,7 +821,7 @@ namespace CyvoDor
             try
             {
                 // Carga el documento
-                document = ((signatureType == SignatureType.New) ? XmlDSigDocumentCreate() : XmlDSigDocumentLoad(file));
+                document = ((signatureType == SignatureType.Signature) ? XmlDSigDocumentCreate() : XmlDSigDocumentLoad(file));
 
                 // Crea la firma
                 signedXml = new SignedXml(document);
@@ -1045,7 +1045,7 @@ namespace CyvoDor
             try
             {
                 // Carga el documento
-                document = ((signatureType == SignatureType.New) ? XmlDSigDocumentCreate() : XmlDSigDocumentLoad(file));
+                document = ((signatureType == SignatureType.Signature) ? XmlDSigDocumentCreate() : XmlDSigDocumentLoad(file));
 
                 // Crea la firma
                 signedXml = new SignedXml(document);

@@ -796,7 +796,7 @@ namespace Cryptography2.CRLs
 			X509CRLFindBy findBy)
 		{
 			uint dwCertEncodingType=0;
-			uint dwFindFlags=(uint)((findBy==X509CRLFindBy.TryToFindByKeyIdentifier)?CRLFindFlags.TryToFindBySerial:CRLFindFlags.None);
+			uint dwFindFlags=(uint)((findBy==X509CRLFindBy.Signature)?CRLFindFlags.TryToFindBySerial:CRLFindFlags.None);
 			uint dwFindType=(uint)(CRLFindTypes.CRL_FIND_ISSUED_FOR);
 
 			CRLCollection matches = new CRLCollection();
@@ -956,7 +956,7 @@ namespace Cryptography2.CRLs
 			{
 				foreach(CRL cert in store)
 				{
-					if(findBy==X509CRLFindBy.TryToFindByKeyIdentifier)
+					if(findBy==X509CRLFindBy.Signature)
 					{
 						if(cert.IssuedBy(issuer))
 						{

@@ -602,7 +602,7 @@ namespace Cryptography2.Certificates
 
                 if (this.verify == true)
                 {
-                    if (chainElementInfo.status == X509CertificateStatus.NoError)
+                    if (chainElementInfo.status == X509CertificateStatus.Valid)
                     {
                         currentNode.ImageIndex = this.imageList.Images.Count - 3;
                         currentNode.SelectedImageIndex = this.imageList.Images.Count - 3;

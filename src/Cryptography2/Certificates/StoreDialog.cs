@@ -17,7 +17,7 @@ using TimeZone;
 
 namespace Cryptography2.Certificates
 {
-    public class StoreDialog : Form
+    public partial class StoreDialog : Form
     {
         #region Variable
 
@@ -109,7 +109,7 @@ namespace Cryptography2.Certificates
 
                 // Qualified, QualifiedCA and QualifiedTSA go to Groups[0], the first group added
                 // in the designer; every other type goes to Groups[1].
-                switch ((X509Type)cert.Type)
+                switch ((X509Type)cert.Type.Value)
                 {
                     case X509Type.Qualified:
                     case X509Type.QualifiedCA:

@@ -38,7 +38,7 @@ namespace Cryptography2.Certificates
                         long length = 0;
                         int c = 0;
                         byte b = (byte)mem.ReadByte();
-                        while (b == (byte)ASN.PrimitiveIdentifier.Constructed_Sequence)
+                        while (b == (byte)ASN.ASNProcessor.DataTypes.Sequence)
                         {
                             c = ASN.ASNProcessor.DataLengthDecode(mem, ref length);
                             b = (byte)mem.ReadByte();

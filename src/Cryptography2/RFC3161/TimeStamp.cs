@@ -285,7 +285,7 @@ namespace Cryptography2.RFC3161
 		/// <returns>true if successful, false otherwise</returns>
 		public bool SignRequest(X509Certificate2 x509, string hashAlgorithmOid)
 		{
-			return PKCS7.PKCS7.Sign(x509, this.encodedRequest, hashAlgorithmOid, ref signedRequest);			
+			return Cryptography2.PKCS7.PKCS7.Sign(x509, this.encodedRequest, hashAlgorithmOid, ref signedRequest);			
 		}
 
 		/// <summary>
@@ -433,7 +433,7 @@ namespace Cryptography2.RFC3161
 				response.tstInfo.accuracy.micros = -1;
 
 				byte[] tstInfoData = null;
-				if(PKCS7.PKCS7.Verify(response.timeStampToken, ref tstInfoData, ref this.x509Tsa, ref nIsValid))
+				if(Cryptography2.PKCS7.PKCS7.Verify(response.timeStampToken, ref tstInfoData, ref this.x509Tsa, ref nIsValid))
 				{
 					MemoryStream ms = new MemoryStream();			// get TSTInfo data
 					ms.Write(tstInfoData, 0, tstInfoData.Length);

@@ -6,7 +6,6 @@ namespace Cryptography2.XAdES
    using System.Windows.Forms;
    using System.Xml.Schema;
    using System.IO;
-   using Cryptography2.Dss;
    using CyvoDor.Properties;
 
    public class Document

@@ -4,7 +4,6 @@ namespace Cryptography2.XAdES
 	using System.Xml;
 	using System.Security.Cryptography.X509Certificates;
 	using Cryptography2.Certificates;
-	using Cryptography2.Utilities;
 
 	public class EncapsulatedX509Certificate : EncapsulatedPKIData
 	{

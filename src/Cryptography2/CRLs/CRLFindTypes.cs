@@ -1,0 +1,17 @@
+namespace Cryptography2.CRLs
+{
+    /// <summary>
+    /// dwFindType of CertFindCRLInStore.
+    /// </summary>
+    public enum CRLFindTypes : uint
+    {
+        /// <summary>
+        /// pvFindPara is the issuer's CERT_CONTEXT.
+        /// </summary>
+        CRL_FIND_ISSUED_BY = 1,
+        /// <summary>
+        /// pvFindPara is a CRL_FIND_ISSUED_FOR_PARA: the subject's and the issuer's CERT_CONTEXT.
+        /// </summary>
+        CRL_FIND_ISSUED_FOR = 3
+    }
+}

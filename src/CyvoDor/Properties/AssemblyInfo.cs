@@ -1,0 +1,11 @@
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+[assembly: AssemblyTitle("SYMERA.Quavelio")]
+[assembly: AssemblyDescription("Składanie i weryfikacja podpisów elektronicznych XAdES")]
+[assembly: AssemblyCompany("BRILADOR Misanor")]
+[assembly: AssemblyProduct("SYMERA QuaveLio")]
+[assembly: AssemblyCopyright("Copyright © BRILADOR Misanor")]
+[assembly: ComVisible(false)]
+[assembly: AssemblyVersion("1.0.0.0")]
+[assembly: AssemblyFileVersion("1.0.0.0")]

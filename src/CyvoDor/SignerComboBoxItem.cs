@@ -1,0 +1,10 @@
+namespace CyvoDor
+{
+	internal class SignerComboBoxItem : TsaComboBoxItem
+	{
+		public SignerComboBoxItem(string content, object tag)
+			: base(content, tag)
+		{
+		}
+	}
+}
