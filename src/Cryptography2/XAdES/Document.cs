@@ -33,8 +33,6 @@ namespace Cryptography2.XAdES
 
          XmlValidatingReader validator = new XmlValidatingReader ( xmlReader );
 
-         validator.XmlResolver = null;
-
          validator.ValidationType = ValidationType.Schema;
 
          try
