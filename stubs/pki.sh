@@ -56,7 +56,7 @@ crl() { # issuer [revoked]
   openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -gencrl -out $1.crl.pem 2>/dev/null
   openssl crl -in $1.crl.pem -outform DER -out $1.crl
 }
-p12() { openssl pkcs12 -export -in $1.pem -inkey $1.key -certfile $2.pem -out $1.p12 -passout pass: -name "$1"; }
+p12() { openssl pkcs12 -export -in $1.pem -inkey $1.key -certfile $2.pem -out $1.p12 -passout pass: -name "$1" -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1; }
 root qroot "/C=PL/O=Test Kwalifikowany/CN=Test Kwalifikowany Root" qroot
 issue qca "/C=PL/O=Test Kwalifikowany/CN=Test Kwalifikowany CA" qroot ca
 issue signer "/C=PL/O=Test/CN=Jan Testowy" qca user

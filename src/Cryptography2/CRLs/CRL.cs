@@ -563,7 +563,7 @@ namespace Cryptography2.CRLs
 		private X509ExtensionCollection GetExtensions()
 		{
 			X509ExtensionCollection list = new X509ExtensionCollection();
-			int dwPtr = 8 + (IntPtr.Size * 2);
+			int dwPtr = Marshal.SizeOf(typeof(CRL.CERT_EXTENSION));
 			IntPtr ptr =crlInfo.rgExtension;
 			System.Type type = typeof(CRL.CERT_EXTENSION);
 

@@ -68,9 +68,9 @@ namespace Cryptography2.CRLs
             {
                 X509ExtensionCollection collection = new X509ExtensionCollection();
                 Type ext = typeof(CRL.CERT_EXTENSION);
-                // Stride between array elements: 8 bytes plus two pointers, which is 16 in a
-                // 32-bit process and 24 in a 64-bit one.
-                int extSize = 8 + IntPtr.Size * 2;
+                // Stride between array elements: the size of CERT_EXTENSION, 16 in a 32-bit
+                // process and 32 in a 64-bit one.
+                int extSize = Marshal.SizeOf(ext);
                 IntPtr hpExt = rgExtension;
 
                 for (int i = 0; i < cExtension; i++)

@@ -42,7 +42,7 @@ namespace Cryptography2.Certificates
 		{
 			get
 			{
-				return new System.Security.Cryptography.X509Certificates.X509Certificate2(this.Handle);
+				return new System.Security.Cryptography.X509Certificates.X509Certificate2(this);
 			}
 		}
 

@@ -195,7 +195,7 @@ namespace Cryptography2.Certificates
                     CertFreeCertificateChainEngine(hChainEngine);
                     CertFreeCertificateChain(hCertChainContext);
                     hCertChainContext = IntPtr.Zero;
-                    retval = false;
+                    retval = chain.Build(certificate);
                 }
             }
             else

@@ -68,6 +68,12 @@ namespace Cryptography2.Certificates
 
         [DllImport("Crypt32.dll")]
         static extern IntPtr CertFindExtension(string pszObjId, uint cExtensions, IntPtr rgExtensions);
+
+        [DllImport("Crypt32.dll")]
+        static extern IntPtr CertCreateCertificateContext(uint dwCertEncodingType, byte[] pbCertEncoded, int cbCertEncoded);
+
+        [DllImport("Crypt32.dll")]
+        static extern bool CertFreeCertificateContext(IntPtr pCertContext);
         #endregion
         #endregion
 
@@ -85,7 +91,8 @@ namespace Cryptography2.Certificates
             bool chainIsBuild = true;
             X509Type type = X509Type.NotQualified;
             bool GK_TC = false;
-            CERT_CONTEXT pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(x509.Handle, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
+            IntPtr hCertContext = CertCreateCertificateContext(1, x509.RawData, x509.RawData.Length);
+            CERT_CONTEXT pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(hCertContext, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
             CERT_INFO pCertInfo = (CERT_INFO)Marshal.PtrToStructure(pCertContext.pCertInfo, typeof(Cryptography2.Certificates.X509CertificateType.CERT_INFO));
             IntPtr baseConstraints = CertFindExtension("2.5.29.19", pCertInfo.cExtension, pCertInfo.rgExtension);
             if (baseConstraints != System.IntPtr.Zero)
@@ -114,6 +121,7 @@ namespace Cryptography2.Certificates
                         break;
                     }
             }
+            CertFreeCertificateContext(hCertContext);
             X509Chain chain = new X509Chain();
             chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
             chain.Build(x509);
@@ -130,7 +138,8 @@ namespace Cryptography2.Certificates
 
             if (chainIsBuild)
             {
-                pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(chain.ChainElements[chain.ChainElements.Count - 1].Certificate.Handle, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
+                hCertContext = CertCreateCertificateContext(1, chain.ChainElements[chain.ChainElements.Count - 1].Certificate.RawData, chain.ChainElements[chain.ChainElements.Count - 1].Certificate.RawData.Length);
+                pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(hCertContext, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
                 pCertInfo = (CERT_INFO)Marshal.PtrToStructure(pCertContext.pCertInfo, typeof(Cryptography2.Certificates.X509CertificateType.CERT_INFO));
                 baseConstraints = System.IntPtr.Zero;
                 baseConstraints = CertFindExtension("2.5.29.14", pCertInfo.cExtension, pCertInfo.rgExtension);
@@ -154,6 +163,7 @@ namespace Cryptography2.Certificates
                             break;
                     }
                 }
+                CertFreeCertificateContext(hCertContext);
             }
             if (GK_TC == true)
                 type = type - 1;
