@@ -3,7 +3,7 @@
 # Usage: stubs/pki.sh DIR   (does nothing when DIR/done exists)
 # DIR gets, in PEM (.pem/.key), DER CRLs (.crl) and PKCS#12 without password (.p12):
 #   qroot   qualified root; its Subject Key Identifier is the one X509CertificateType calls qualified
-#   qca     qualified CA under qroot          qca.crl  its CRL (CRL number, AKI; revoked.pem keyCompromise)
+#   qca     qualified CA under qroot          qca.crl  its CRL (CRL number, AKI; revoked.pem keyCompromise with invalidity date)
 #   signer  qualified signer under qca        tsa      TSA under qca, critical EKU timeStamping
 #   revoked signer under qca, revoked         qroot.crl the root's CRL (empty)
 #   croot   commercial root                   commercial  certificate under croot; croot.crl its CRL
@@ -51,8 +51,8 @@ issue() { # name subject issuer section
 }
 crl() { # issuer [revoked]
   mkdir -p db.$1; : > db.$1/index.txt; echo 01 > db.$1/crlnumber
-  printf '[ca]\ndefault_ca=c\n[c]\ndatabase=db.%s/index.txt\ncrlnumber=db.%s/crlnumber\ndefault_md=sha256\ndefault_crl_days=30\ncrl_extensions=crlx\n[crlx]\nauthorityKeyIdentifier=keyid:always\n' $1 $1 > db.$1/ca.cnf
-  [ -n "$2" ] && openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -revoke $2.pem -crl_reason keyCompromise 2>/dev/null
+  printf '[ca]\ndefault_ca=c\n[c]\ndatabase=db.%s/index.txt\ncrlnumber=db.%s/crlnumber\ndefault_md=sha1\ndefault_crl_days=30\ncrl_extensions=crlx\n[crlx]\nauthorityKeyIdentifier=keyid:always\n' $1 $1 > db.$1/ca.cnf
+  [ -n "$2" ] && openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -revoke $2.pem -crl_compromise $(date -u +%Y%m%d%H%M%SZ) 2>/dev/null
   openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -gencrl -out $1.crl.pem 2>/dev/null
   openssl crl -in $1.crl.pem -outform DER -out $1.crl
 }

@@ -24,6 +24,8 @@ foreach (string n in "Root:qroot Root:croot CertificateAuthority:qca My:signer M
 		: new X509Certificate2(Path.Combine(pki, s[1] + ".pem"));
 	X509Store store = new X509Store((StoreName)Enum.Parse(typeof(StoreName), s[0]), StoreLocation.CurrentUser);
 	store.Open(OpenFlags.ReadWrite);
+	foreach (X509Certificate2 old in store.Certificates.Find(X509FindType.FindBySubjectDistinguishedName, c.Subject, false))
+		if (old.Thumbprint != c.Thumbprint) store.Remove(old);
 	store.Add(new X509Certificate2(c.RawData));
 	store.Close();
 	if (s[0] != "My") continue;

@@ -61,7 +61,9 @@ namespace CyvoDor.Tests
                 X509CRLEntry entry = Assert.Single(crl.Entries.Cast<X509CRLEntry>());
                 Assert.Equal(new Certificate(pki["revoked"]).GetSerialNumberString(), entry.SerialNumber);
                 Assert.InRange(entry.RevocationDate, crl.ThisUpdate.AddMinutes(-10), crl.ThisUpdate);
-                Assert.Equal(new byte[] { 0x0a, 0x01, 0x01 }, entry.Extensions["2.5.29.21"].RawData);
+                X509ExtensionCollection extensions = entry.Extensions;
+                Assert.Equal(new byte[] { 0x0a, 0x01, 0x01 }, extensions["2.5.29.21"].RawData); // keyCompromise
+                Assert.NotNull(extensions["2.5.29.24"]); // invalidity date
             }
         }
 
@@ -83,6 +85,18 @@ namespace CyvoDor.Tests
 
             Assert.Equal(X509CertificateStatus.Valid, signer.Verify(StoreName.CertificateAuthority, StoreLocation.CurrentUser, DateTime.UtcNow));
             Assert.Equal(X509CertificateStatus.Revoked, revoked.Verify(StoreName.CertificateAuthority, StoreLocation.CurrentUser, DateTime.UtcNow));
+        }
+
+        // With a document's own certificates and CRLs, as NecydaNiaApi verifies: the chain is built from the extra store.
+        [Fact]
+        public void VerifyWithDocumentCertificatesAndCrls()
+        {
+            X509Certificate2Collection certificates = new X509Certificate2Collection(new[] { pki["qca"], pki["qroot"] });
+            CRLCollection crls = new CRLCollection();
+            crls.Add(new CRL(pki.File("qca.crl")));
+            crls.Add(new CRL(pki.File("qroot.crl")));
+            Assert.Equal(X509CertificateStatus.Valid, new Certificate(pki["signer"]).Verify(certificates, crls, DateTime.UtcNow));
+            Assert.Equal(X509CertificateStatus.Revoked, new Certificate(pki["revoked"]).Verify(certificates, crls, DateTime.UtcNow));
         }
 
         [Theory]
