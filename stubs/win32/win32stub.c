@@ -456,8 +456,6 @@ typedef struct { CERT_CONTEXT c; CERT_INFO info; arena a; } cert;
 cert *CertCreateCertificateContext(DWORD dwCertEncodingType, const unsigned char *pbCertEncoded, DWORD cbCertEncoded)
 {
 	const unsigned char *p = pbCertEncoded;
-	const X509_ALGOR *alg;
-	const ASN1_OBJECT *o;
 	X509 *x = d2i_X509(NULL, &p, cbCertEncoded);
 	if (!x)
 		return NULL;
@@ -466,16 +464,7 @@ cert *CertCreateCertificateContext(DWORD dwCertEncodingType, const unsigned char
 	r->c.dwCertEncodingType = dwCertEncodingType;
 	r->c.cbCertEncoded = cbCertEncoded;
 	memcpy(r->c.pbCertEncoded = al(&r->a, cbCertEncoded), pbCertEncoded, cbCertEncoded);
-	r->c.pCertInfo = i;
-	i->dwVersion = X509_get_version(x);
-	serial_blob(&r->a, &i->SerialNumber, X509_get0_serialNumber(x));
-	X509_get0_signature(NULL, &alg, x);
-	X509_ALGOR_get0(&o, NULL, NULL, alg);
-	i->SignatureAlgorithm.pszObjId = oid(&r->a, o);
-	name_blob(&r->a, &i->Issuer, X509_get_issuer_name(x));
-	name_blob(&r->a, &i->Subject, X509_get_subject_name(x));
-	asn1_ft(X509_get0_notBefore(x), &i->NotBefore);
-	asn1_ft(X509_get0_notAfter(x), &i->NotAfter);
+	r->c.pCertInfo = i; /* of CERT_INFO the program reads the extensions only */
 	i->cExtension = extensions(&r->a, X509_get0_extensions(x), &i->rgExtension);
 	X509_free(x);
 	return r;
