@@ -56,7 +56,7 @@ namespace CyvoDor.Tests
                 Assert.Equal(pki["qca"].SubjectName.RawData, crl.Issuer.RawData);
                 Assert.InRange(crl.ThisUpdate, DateTime.UtcNow.AddDays(-30), DateTime.UtcNow);
                 Assert.Equal(crl.ThisUpdate.AddDays(30), crl.NextUpdate);
-                Assert.Equal(new byte[] { 0x02, 0x01, 0x01 }, crl.Extensions["2.5.29.20"].RawData); // CRL number 1 (Number formats it the Windows way)
+                Assert.Equal(new byte[] { 0x02, 0x01, 0x01 }, crl.Extensions["2.5.29.20"].RawData); // CRL number 1 (read raw: CRL.Number parses the Windows text form)
                 Assert.Equal(pki["qca"].Extensions["2.5.29.14"].RawData.Skip(2), crl.Extensions["2.5.29.35"].RawData.Skip(4));
                 X509CRLEntry entry = Assert.Single(crl.Entries.Cast<X509CRLEntry>());
                 Assert.Equal(new Certificate(pki["revoked"]).GetSerialNumberString(), entry.SerialNumber);
