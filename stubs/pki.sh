@@ -3,7 +3,7 @@
 # Usage: stubs/pki.sh DIR   (does nothing when DIR/done exists)
 # DIR gets, in PEM (.pem/.key), DER CRLs (.crl) and PKCS#12 without password (.p12):
 #   qroot   qualified root; its Subject Key Identifier is the one X509CertificateType calls qualified
-#   qca     qualified CA under qroot          qca.crl  its CRL (CRL number, AKI; revoked.pem keyCompromise)
+#   qca     qualified CA under qroot          qca.crl  its CRL (CRL number, AKI; revoked.pem keyCompromise with invalidity date)
 #   signer  qualified signer under qca        tsa      TSA under qca, critical EKU timeStamping
 #   revoked signer under qca, revoked         qroot.crl the root's CRL (empty)
 #   croot   commercial root                   commercial  certificate under croot; croot.crl its CRL
@@ -51,12 +51,12 @@ issue() { # name subject issuer section
 }
 crl() { # issuer [revoked]
   mkdir -p db.$1; : > db.$1/index.txt; echo 01 > db.$1/crlnumber
-  printf '[ca]\ndefault_ca=c\n[c]\ndatabase=db.%s/index.txt\ncrlnumber=db.%s/crlnumber\ndefault_md=sha256\ndefault_crl_days=30\ncrl_extensions=crlx\n[crlx]\nauthorityKeyIdentifier=keyid:always\n' $1 $1 > db.$1/ca.cnf
-  [ -n "$2" ] && openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -revoke $2.pem -crl_reason keyCompromise 2>/dev/null
+  printf '[ca]\ndefault_ca=c\n[c]\ndatabase=db.%s/index.txt\ncrlnumber=db.%s/crlnumber\ndefault_md=sha1\ndefault_crl_days=30\ncrl_extensions=crlx\n[crlx]\nauthorityKeyIdentifier=keyid:always\n' $1 $1 > db.$1/ca.cnf
+  [ -n "$2" ] && openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -revoke $2.pem -crl_compromise $(date -u +%Y%m%d%H%M%SZ) 2>/dev/null
   openssl ca -config db.$1/ca.cnf -cert $1.pem -keyfile $1.key -gencrl -out $1.crl.pem 2>/dev/null
   openssl crl -in $1.crl.pem -outform DER -out $1.crl
 }
-p12() { openssl pkcs12 -export -in $1.pem -inkey $1.key -certfile $2.pem -out $1.p12 -passout pass: -name "$1" -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1; }
+p12() { openssl pkcs12 -export -in $1.pem -inkey $1.key -certfile $2.pem -out $1.p12 -passout pass: -name "$1" -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1; }
 root qroot "/C=PL/O=Test Kwalifikowany/CN=Test Kwalifikowany Root" qroot
 issue qca "/C=PL/O=Test Kwalifikowany/CN=Test Kwalifikowany CA" qroot ca
 issue signer "/C=PL/O=Test/CN=Jan Testowy" qca user
