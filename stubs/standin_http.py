@@ -34,7 +34,7 @@ def timestamp(body):
         if body[hl] == 0x06:
             openssl("cms", "-verify", "-noverify", "-inform", "DER", "-in", req, "-out", req + ".in")
             os.replace(req + ".in", req)
-        policy = re.search(rb"Policy OID: (\S+)", openssl("ts", "-query", "-in", req, "-text")).group(1).decode()
+        policy = re.search(rb"Policy OID: (\S+)", openssl("ts", "-query", "-config", os.devnull, "-in", req, "-text")).group(1).decode()
         cnf = os.path.join(STATE, "tsa.cnf")
         with open(cnf, "w") as f:
             f.write("[tsa]\nserial=%s/serial\nsigner_cert=%s/tsa.pem\nsigner_key=%s/tsa.key\ncerts=%s/chain.pem\n"
