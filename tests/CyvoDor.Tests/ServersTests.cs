@@ -1,34 +1,88 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
+using Cryptography2.Certificates;
+using Cryptography2.CertificatesStore;
+using Cryptography2.CRLs;
 using Cryptography2.RFC3161;
 using Xunit;
+using TimeZoneConverter = global::TimeZone.TimeZoneConverter;
 
 namespace CyvoDor.Tests
 {
     /// <summary>
-    /// The program against the stand-ins of stubs/with-standins.sh (names, ports 80 and 123, the test PKI installed).
+    /// The program against the stand-ins of stubs/with-standins.sh (names, ports 80 and 123, STANDINS_DIR).
     /// </summary>
+    [Collection("PKI")]
     public class ServersTests
     {
         private static readonly string Standins = Environment.GetEnvironmentVariable("STANDINS_DIR");
+        private readonly PkiFixture pki;
 
-        // Job: a time-stamp request as NecydaNiaApi.Sign makes it comes back granted and verified.
+        public ServersTests(PkiFixture pki)
+        {
+            this.pki = pki;
+        }
+
+        // The signing time comes from tempus1, and from tempus2 while tempus1 does not answer.
+        [Fact]
+        public void SigningTimeFromTempus1OrTempus2()
+        {
+            NecydaNiaApi api = new NecydaNiaApi();
+            ArrayList servers = new ArrayList { "tempus1.gum.gov.pl", "tempus2.gum.gov.pl" };
+            DateTime time = DateTime.MinValue;
+            Assert.True(api.GetSigningTimeValue(servers, ref time));
+            Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+            string tempus1 = File.ReadAllText(Path.Combine(Standins, "tempus1.pid")).Trim();
+            TestCertificates.Run("kill", "-STOP " + tempus1);
+            try
+            {
+                Assert.False(api.GetSigningTimeValue(new ArrayList { servers[0] }, ref time));
+                time = DateTime.MinValue;
+                Assert.True(api.GetSigningTimeValue(servers, ref time));
+                Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+            }
+            finally
+            {
+                TestCertificates.Run("kill", "-CONT " + tempus1);
+            }
+        }
+
+        // A time-stamp request as NecydaNiaApi.Sign makes it, unsigned (0), signed by the signer (1) or by an
+        // authorizing certificate (2), comes back granted, verified, with its nonce, from a qualified TSA.
         [Theory]
-        [InlineData(0)]
-        public void TimeStampIsGrantedAndVerified(int authorize)
+        [InlineData(0, null)]
+        [InlineData(1, "signer")]
+        [InlineData(2, "commercial")]
+        public void TimeStampIsGrantedAndVerified(int authorize, string authorizing)
         {
             long nonce = DateTime.Now.Ticks;
             TimeStamp timestamp = new TimeStamp("1.3.14.3.2.26", SHA1.Create().ComputeHash(new byte[] { 1 }), "1.2.3.4.1", nonce, true);
+            if (authorize > 0)
+                Assert.True(timestamp.SignRequest(Store.FindCertificate(StoreName.My, StoreLocation.CurrentUser, pki[authorizing].Thumbprint), "1.3.14.3.2.26"));
             Assert.True(timestamp.GetResponse("http://www.vendor.example/tsa", new WebProxy()));
             Assert.True(timestamp.VerifyResponse());
             Assert.Equal(PkiStatus.Granted, timestamp.Response.status.status);
             Assert.Equal(nonce, timestamp.Response.tstInfo.nonce);
+            Assert.Equal(X509Type.QualifiedTSA, new Certificate(timestamp.X509Tsa).Type.Value);
         }
 
-        // Job: the update check reads version.xml and tells a newer and the same version, and "cannot check".
+        // The CRL refresh downloads the CRL directly, and through the proxy as FormMain sets it (a name only the proxy reaches).
+        [Fact]
+        public void CrlDownloadsDirectlyAndThroughProxy()
+        {
+            WebProxy proxy = new WebProxy(new Uri("http://localhost:80/"));
+            proxy.Credentials = new NetworkCredential("jan", "haslo");
+            string thumbprint = new CRL(pki.File("qca.crl")).Thumbprint;
+            Assert.Equal(thumbprint, new CRL("http://www.vendor.example/crl/qca.crl", new WebProxy()).Thumbprint);
+            Assert.Equal(thumbprint, new CRL("http://crl.example.invalid/crl/qca.crl", proxy).Thumbprint);
+        }
+
+        // The update check reads version.xml: a newer version, the same version, and "cannot check" when the server fails.
         [Fact]
         public void UpdateCheckTellsTheVersionOutcome()
         {
