@@ -76,7 +76,8 @@ class Handler(BaseHTTPRequestHandler):
             self.answer(200, timestamp(body), "application/timestamp-reply")
         except (subprocess.CalledProcessError, AttributeError, IndexError) as e:
             self.log_error("TSA: %s %s", e, getattr(e, "stderr", b"").decode(errors="replace"))
-            self.answer(400)
+            # TimeStampResp { PKIStatusInfo { rejection, failInfo badDataFormat } }, as a TSA answers a bad request
+            self.answer(200, bytes.fromhex("3009300702010203020204"), "application/timestamp-reply")
 
 
 ThreadingHTTPServer(("127.0.0.1", PORT), Handler).serve_forever()

@@ -14,6 +14,8 @@ PKI=$HOME/.cache/cyvodor-pki
 sh "$STUBS/pki.sh" "$PKI"
 [ -f "$STUBS/win32/install.sh" ] && sh "$STUBS/win32/install.sh" "$PKI"
 
+up() { ss -Hlnu | grep -q '127.0.0.1:123 ' && ss -Hlnu | grep -q '127.0.0.2:123 ' && ss -Hlnt | grep -q '127.0.0.1:80 '; }
+ss -Hlnut | grep -Eq ':(80|123) ' && { echo "with-standins.sh: ports 80/123 are taken (stand-ins already running?)" >&2; exit 1; }
 export STANDINS_DIR=$(mktemp -d) MONO_IOMAP=all
 PIDS=
 trap 'kill $PIDS 2>/dev/null; wait; rm -rf "$STANDINS_DIR"' EXIT
@@ -24,9 +26,8 @@ for n in 1 2; do
   chronyd -x -n -u root -f "$STANDINS_DIR/chrony$n.conf" & PIDS="$PIDS $!"
 done
 python3 "$STUBS/standin_http.py" "$PKI" "$STANDINS_DIR" & PIDS="$PIDS $!"
-up() { ss -Hlnu | grep -q '127.0.0.1:123 ' && ss -Hlnu | grep -q '127.0.0.2:123 ' && ss -Hlnt | grep -q '127.0.0.1:80 '; }
 for i in $(seq 50); do up && break; sleep 0.1; done
-up || { echo "with-standins.sh: the stand-ins did not start (ports 80/123 taken?)" >&2; exit 1; }
+up || { echo "with-standins.sh: the stand-ins did not start" >&2; exit 1; }
 
 X=; [ -z "$DISPLAY" ] && X='xvfb-run -a -s "-screen 0 1280x1024x24"'
 set +e

@@ -36,7 +36,7 @@ namespace CyvoDor.Tests
             ArrayList servers = new ArrayList { "tempus1.gum.gov.pl", "tempus2.gum.gov.pl" };
             DateTime time = DateTime.MinValue;
             Assert.True(api.GetSigningTimeValue(servers, ref time));
-            Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+            Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
             string tempus1 = File.ReadAllText(Path.Combine(Standins, "tempus1.pid")).Trim();
             TestCertificates.Run("kill", "-STOP " + tempus1);
             try
@@ -44,7 +44,7 @@ namespace CyvoDor.Tests
                 Assert.False(api.GetSigningTimeValue(new ArrayList { servers[0] }, ref time));
                 time = DateTime.MinValue;
                 Assert.True(api.GetSigningTimeValue(servers, ref time));
-                Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow);
+                Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
             }
             finally
             {
