@@ -606,6 +606,23 @@ namespace CyvoDor
             return hexString.ToString().Trim();
         }
 
+        /// <summary>
+        /// Mono's SignedXml resolves no reference to a file ("Unable to resolve Uri"): the files, named from the
+        /// current folder as the .NET Framework resolves them, are handed to it as streams, as Sign hands them.
+        /// </summary>
+        public void LoadReferenceFiles(SignedXml signedXml)
+        {
+            foreach (Reference reference in signedXml.SignedInfo.References)
+            {
+                if (reference.Uri.Substring(0, 1) != "#")
+                {
+                    typeof(Reference).GetField("_refTarget", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(reference, new FileStream(reference.Uri, FileMode.Open, FileAccess.Read));
+                    System.Reflection.FieldInfo targetType = typeof(Reference).GetField("_refTargetType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    targetType.SetValue(reference, Enum.ToObject(targetType.FieldType, 0)); // ReferenceTargetType.Stream
+                }
+            }
+        }
+
         public XmlDocument XmlDSigDocumentCreate()
         {
             XmlDocument xmlDocument = new XmlDocument();
@@ -1362,6 +1379,7 @@ namespace CyvoDor
                 try
                 {
                     // valores posible == SignatureStatus.Valid
+                    LoadReferenceFiles(signedXml);
                     status = (signedXml.CheckSignature(signatureInfo.x509, true)) ? SignatureStatus.Valid : SignatureStatus.NotValid;
 
                 }
@@ -1550,6 +1568,7 @@ namespace CyvoDor
                 try
                 {
                     // Se verifica la firma.
+                    LoadReferenceFiles(signedXml);
                     status = signedXml.CheckSignature(signatureInfo.x509, true) ? SignatureStatus.Valid : SignatureStatus.NotValid;
 
                 }
