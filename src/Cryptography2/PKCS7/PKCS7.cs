@@ -142,7 +142,7 @@ namespace Cryptography2.PKCS7
                 // Check for attached certificates
                 if (cms.Certificates.Count > 0)
                 {
-                    x509 = cms.Certificates[0];
+                    x509 = cms.SignerInfos[0].Certificate; // the signer's: Mono's SignedCms.Encode sorts the certificates (DER), the signer's may not stay first
                 }
 
                 try
