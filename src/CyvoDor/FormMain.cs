@@ -1460,6 +1460,7 @@ namespace CyvoDor
 				{
 					if(DocumentOpen(this.startUpparam, ref message))
 					{
+						Directory.SetCurrentDirectory(Path.GetDirectoryName(Path.GetFullPath(this.startUpparam)));
 						documentStatus = this.VerifyDocument(startUpparam);
 
 						if(documentStatus != DocumentStatus.BadFormat)
