@@ -3571,7 +3571,7 @@ namespace CyvoDor
 			bool proxy = false;
 			bool signatureWithTimestamp = this.SignatureWithTimeStamp(ref address, ref policy, ref authorize, ref x509TSAAuthorizing, ref proxy);
 	
-			if(x509 != null || (authorize == 2 && x509TSAAuthorizing != null))
+			if(x509 != null && (authorize != 2 || x509TSAAuthorizing != null))
 			{
 				if(MessageBox.Show(this.SignPrompt(x509, Cryptography2.XAdES.SignatureType.Signature, signatureWithTimestamp, signList.Count), "Podpisywanie", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
@@ -3683,7 +3683,7 @@ namespace CyvoDor
 			bool proxy = false;
 			bool signatureWithTimestamp = this.SignatureWithTimeStamp(ref address, ref policy, ref authorize, ref x509TSAAuthorizing, ref proxy);
 
-			if(x509 != null || (authorize == 2 && x509TSAAuthorizing != null))
+			if(x509 != null && (authorize != 2 || x509TSAAuthorizing != null))
 			{
 				if(MessageBox.Show(this.SignPrompt(x509, Cryptography2.XAdES.SignatureType.Countersignature, signatureWithTimestamp, signList.Count), "Podpisywanie", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
 				{
