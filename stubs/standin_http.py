@@ -2,7 +2,8 @@
 """Stand-in for the HTTP servers the program talks to (stubs/with-standins.sh starts it):
 - the time-stamping authority (RFC 3161): POST /tsa, application/timestamp-query; a body that is a CMS
   SignedData wrapping the request (the program's TSA authorization modes 1 and 2) is unwrapped first;
-  answered by `openssl ts -reply`, signed by the test PKI's tsa.pem/tsa.key with its chain;
+  answered by `openssl ts -reply`, signed by the test PKI's tsa.pem/tsa.key with its chain (a request it
+  cannot read: status rejection);
 - the CRL distribution points: GET /crl/NAME.crl serves the test PKI's NAME.crl (DER);
 - the vendor's update server: GET /Quavelio/version.xml carries the version written in STATEDIR/version
   (503 while that file is missing: "server down");

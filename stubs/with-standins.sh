@@ -7,6 +7,8 @@
 # COMMAND runs with MONO_IOMAP=all, under xvfb-run when no DISPLAY is set, and STANDINS_DIR naming a folder with
 # `version` (the version that version.xml carries; remove it and the update server answers 503) and
 # `tempus1.pid` (tempus1's chronyd). The stand-ins stop when COMMAND ends; its exit code is returned.
+# In the program's settings: TSA http://www.vendor.example/tsa (policy 1.2.3.4.1 or any OID), CRL distribution
+# points http://www.vendor.example/crl/qca.crl, .../qroot.crl, .../croot.crl, proxy http://localhost:80/.
 # Needs root (ports 80 and 123, unshare). Usage: stubs/with-standins.sh COMMAND [ARGS...]
 set -e
 STUBS=$(cd "$(dirname "$0")" && pwd)
