@@ -18,8 +18,6 @@ PKI, STATE = sys.argv[1], sys.argv[2]
 PORT = int(sys.argv[3]) if len(sys.argv) > 3 else 80
 VERSION_FILE = os.path.join(STATE, "version")
 LOCK = threading.Lock()
-with open(os.path.join(STATE, "chain.pem"), "w") as f:
-    f.write(open(os.path.join(PKI, "qca.pem")).read() + open(os.path.join(PKI, "qroot.pem")).read())
 
 
 def openssl(*args):
@@ -36,6 +34,8 @@ def timestamp(body):
             openssl("cms", "-verify", "-noverify", "-inform", "DER", "-in", req, "-out", req + ".in")
             os.replace(req + ".in", req)
         policy = re.search(rb"Policy OID: (\S+)", openssl("ts", "-query", "-config", os.devnull, "-in", req, "-text")).group(1).decode()
+        with open(os.path.join(STATE, "chain.pem"), "w") as f:  # read at each request: the tests may renew the PKI
+            f.write(open(os.path.join(PKI, "qca.pem")).read() + open(os.path.join(PKI, "qroot.pem")).read())
         cnf = os.path.join(STATE, "tsa.cnf")
         with open(cnf, "w") as f:
             f.write("[tsa]\nserial=%s/serial\nsigner_cert=%s/tsa.pem\nsigner_key=%s/tsa.key\ncerts=%s/chain.pem\n"
