@@ -181,6 +181,8 @@ namespace CyvoDor
 
 			checkBoxCloseAfter.Checked				= closeAfter;
 
+			// the worker reports progress through BeginInvoke, which needs the window handle
+			this.CreateHandle();
 			this.backgroundWorkerCrlRefresh.RunWorkerAsync();
 		}
 
