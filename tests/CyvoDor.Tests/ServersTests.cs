@@ -90,6 +90,7 @@ namespace CyvoDor.Tests
             string[][] cases = {
                 new[] { "9.9.9.9", "Istnieje nowsza wersja aplikacji TALGOS.Quavelio." },
                 new[] { File.ReadAllText(file).Trim(), "Uruchomiono najnowszą wersję aplikacji." },
+                new[] { "1.0.0.0", "Uruchomiono nieprawidłową wersję aplikacji." },
                 new[] { null, "Nie udało się pobrać informacji o aktualności wersji aplikacji." } };
             foreach (string[] c in cases)
             {

@@ -9,5 +9,5 @@ using System.Runtime.CompilerServices;
 [assembly: AssemblyCopyright("Copyright © BRILADOR Misanor")]
 [assembly: ComVisible(false)]
 [assembly: InternalsVisibleTo("CyvoDor.Tests")]
-[assembly: AssemblyVersion("1.0.0.0")]
-[assembly: AssemblyFileVersion("1.0.0.0")]
+[assembly: AssemblyVersion("1.1.0.0")]
+[assembly: AssemblyFileVersion("1.1.0.0")]
