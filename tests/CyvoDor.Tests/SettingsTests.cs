@@ -2,13 +2,131 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
+using Cryptography2.Certificates;
+using Microsoft.Win32;
 using Xunit;
 
 namespace CyvoDor.Tests
 {
+    /// <summary>
+    /// The settings tab, driven as the user does: its dialogs are filled once shown, then submitted.
+    /// </summary>
+    [Collection("PKI")]
     public class SettingsTests
     {
+        private readonly PkiFixture pki;
+
+        public SettingsTests(PkiFixture pki)
+        {
+            this.pki = pki;
+        }
+
+        // Fills the next dialog of type T when its ShowDialog has shown it.
+        private static void WhenShown<T>(Action<T> fill) where T : Form
+        {
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                T form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (form == null)
+                    return;
+                timer.Dispose();
+                fill(form);
+            };
+            timer.Start();
+        }
+
+        // Clicks the form's named control as the user does.
+        private static void Click(Form form, string name)
+        {
+            Private.Call(Private.Get<Control>(form, name), "OnClick", EventArgs.Empty);
+        }
+
+        // Job 10: two points added through FormEditCRL, one edited (keeping its own URL passes the duplicate check), all selected.
+        [Fact]
+        public void CrlPointsAreAddedEditedAndSelected()
+        {
+            using (FormMain form = new FormMain())
+            {
+                ListView list = Private.Get<ListView>(form, "listViewCRL");
+                list.Items.Clear();
+                Assert.NotEqual(IntPtr.Zero, list.Handle); // the selection lives in the shown list's window
+                foreach (string name in new[] { "qroot", "qca", "QCA 2" })
+                {
+                    WhenShown<FormEditCRL>(edit =>
+                    {
+                        edit.textBoxCRLName.Text = name;
+                        edit.textBoxCRLURL.Text = "http://www.vendor.example/crl/" + name.Split(' ')[0].ToLower() + ".crl";
+                        Click(edit, "buttonSubmit");
+                    });
+                    Private.Call(form, name == "QCA 2" ? "buttonCRLEdit_Click" : "buttonCRLAdd_Click", null, EventArgs.Empty);
+                }
+                Private.Call(form, "toolStripMenuItemCRLSelectAll_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "QCA 2", "qroot" }, list.SelectedItems.Cast<ListViewItem>().Select(i => i.Text).OrderBy(t => t));
+                Assert.Equal("http://www.vendor.example/crl/qca.crl", list.Items.Cast<ListViewItem>().First(i => i.Text == "QCA 2").SubItems[1].Text);
+            }
+        }
+
+        // Job 11: the refresh installs every point's CRL into the CA store (the signer then verifies), also when its
+        // window comes up after the first download, and closes by itself when "close when done" is ticked.
+        [Fact]
+        public void CrlRefreshInstallsEveryPoint()
+        {
+            bool closeAfter = true;
+            using (FormCrlRefresh refresh = new FormCrlRefresh(new[] { "http://www.vendor.example/crl/qroot.crl", "http://www.vendor.example/crl/qca.crl" }, ref closeAfter, new WebProxy()))
+            {
+                System.Threading.Thread.Sleep(1000);
+                refresh.ShowDialog();
+                Assert.True(refresh.CloseAfter);
+            }
+            Assert.Equal(X509CertificateStatus.Valid, new Certificate(pki["signer"]).Verify(StoreName.CertificateAuthority, StoreLocation.CurrentUser, DateTime.UtcNow));
+            foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
+                File.Delete(crl);
+        }
+
+        // Job 12: a TSA added with an authorizing certificate picked in StoreDialog and the proxy flag; the first tab's
+        // combo lists it, and the next start reads it back.
+        [Fact]
+        public void TsaWithAuthorizingCertificateIsListedAndKept()
+        {
+            string thumbprint = pki["commercial"].Thumbprint;
+            using (FormMain form = new FormMain())
+            {
+                Private.Get<ListView>(form, "listViewTSA").Items.Clear();
+                WhenShown<FormEditTSA>(edit =>
+                {
+                    edit.textBoxTSAName.Text = "tsa";
+                    edit.textBoxTSAPolicy.Text = "1.2.3.4.1";
+                    edit.textBoxTSAURL.Text = "http://www.vendor.example/tsa";
+                    Click(edit, "radioButtonAuthorization");
+                    WhenShown<StoreDialog>(store =>
+                    {
+                        foreach (ListViewItem item in Private.Get<ListView>(store, "listViewCertificates").Items)
+                            item.Selected = (string)item.Tag == thumbprint;
+                        Click(store, "buttonSubmit");
+                    });
+                    Click(edit, "buttonSelectAuthirizingCertificate");
+                    Click(edit, "checkBoxUseProxy");
+                    Click(edit, "buttonSubmit");
+                });
+                Private.Call(form, "buttonTSAAdd_Click", null, EventArgs.Empty);
+                Assert.Equal("tsa", Private.Get<ComboBox>(form, "comboBoxTSA").Items[1].ToString());
+                Private.Call(form, "FormMain_FormClosing", form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+            }
+            using (FormMain form = new FormMain())
+            {
+                ListViewItem tsa = Assert.Single(Private.Get<ListView>(form, "listViewTSA").Items.Cast<ListViewItem>());
+                Assert.Equal(2, tsa.Tag);
+                Assert.Equal(thumbprint, tsa.SubItems[3].Tag);
+                Assert.Equal("Tak", tsa.SubItems[4].Text);
+                Assert.Equal("tsa", Private.Get<ComboBox>(form, "comboBoxTSA").Items[1].ToString());
+            }
+        }
+
         // Job 13: the chosen NTP server heads the list handed to signing, the other follows.
         [Fact]
         public void ChosenNtpServerIsAskedFirst()
@@ -19,6 +137,52 @@ namespace CyvoDor.Tests
                 ArrayList servers = (ArrayList)Private.Call(form, "NtpSerwers");
                 Assert.Equal(new[] { "tempus2.gum.gov.pl", "tempus1.gum.gov.pl" }, servers.ToArray());
             }
+        }
+
+        // Job 14: a proxy with login and password set in FormProxy is kept with the password encrypted and read back.
+        [Fact]
+        public void ProxyIsKeptWithEncryptedPassword()
+        {
+            using (FormMain form = new FormMain())
+            {
+                WhenShown<FormProxy>(proxy =>
+                {
+                    Click(proxy, "checkBoxUseProxy");
+                    proxy.textBoxProxyAddress.Text = "localhost:80";
+                    Click(proxy, "checkBoxProxyCredentials");
+                    proxy.textBoxProxyLogin.Text = "jan";
+                    proxy.textBoxProxyPassword.Text = "tajne";
+                    Click(proxy, "buttonSubmit");
+                });
+                Private.Call(form, "buttonLanSettings_Click", null, EventArgs.Empty);
+                Private.Call(form, "FormMain_FormClosing", form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+            }
+            Assert.NotEqual("tajne", Registry.CurrentUser.OpenSubKey(@"Software\BRILADOR Misanor\SYMERA QuaveLio\LANSettings").GetValue("Password"));
+            using (FormMain form = new FormMain())
+            {
+                WebProxy proxy = Private.Get<WebProxy>(form, "proxy");
+                Assert.Equal("http://localhost/", proxy.Address.AbsoluteUri);
+                Assert.Equal("tajne", ((NetworkCredential)proxy.Credentials).Password);
+            }
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\BRILADOR Misanor\SYMERA QuaveLio\LANSettings");
+        }
+
+        // Job 15: "don't show again" keeps the check's window closed for the same version, not for a new one.
+        [Fact]
+        public void DontShowAgainHoldsForTheSameVersion()
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("STANDINS_DIR"), "version");
+            string version = File.ReadAllText(file);
+            using (FormCheckUpdates check = new FormCheckUpdates(new WebProxy(), true))
+            {
+                Private.Get<CheckBox>(check, "checkBoxDontRemain").Checked = true;
+                Private.Call(check, "FormCheckUpdates_FormClosing", check, new FormClosingEventArgs(CloseReason.UserClosing, false));
+            }
+            Func<bool> shown = () => { using (FormCheckUpdates check = new FormCheckUpdates(new WebProxy(), true)) return check.showCheckUpdates; };
+            Assert.False(shown());
+            File.WriteAllText(file, "9.9.9.9");
+            Assert.True(shown());
+            File.WriteAllText(file, version);
         }
 
         // Job 16: the About tab shows the framework version and the licence text.
@@ -32,11 +196,23 @@ namespace CyvoDor.Tests
             }
         }
 
+        // Job 1: a name ending in .sxml that does not exist yet begins a new document.
+        [Fact]
+        public void NewSxmlArgumentBeginsNewDocument()
+        {
+            using (FormMain form = new FormMain(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nowy.sxml")))
+            {
+                TreeNode document = Assert.Single(Private.Get<TreeView>(form, "treeViewDocument").Nodes.Cast<TreeNode>());
+                Assert.Equal("nowy", document.Text);
+                Assert.True(((FormMain.TreeViewDocumentTag)document.Tag).newDocument);
+            }
+        }
+
         // Job 1: while one instance holds the lock, a second start ends without opening a window.
         [Fact]
         public void SecondStartOpensNoWindow()
         {
-            string lockPath = Path.Combine(Path.GetTempPath(), "SYMERA QuaveLio." + Environment.UserName + ".lock");
+            string lockPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SYMERA QuaveLio.lock");
             using (FileStream first = new FileStream(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 first.Lock(0, 1);
