@@ -125,7 +125,7 @@ namespace CyvoDor.Tests
         }
 
         // Job 2, XAdES-A: certificate values, revocation values and an archive time-stamp added with the program's XAdES classes;
-        // Valid from the document's own certificates and CRLs (none installed), NotValid once a reference is changed.
+        // opened (schema check) and Valid from the document's own certificates and CRLs (none installed), NotValid once changed.
         [Fact]
         public void XadesADocumentVerifiesFromItsOwnValues()
         {
@@ -152,9 +152,9 @@ namespace CyvoDor.Tests
             properties.AppendChild(document.ImportNode(archive.GetXml(), true));
             Assert.True(FileIO.FileXmlWrite(document, file));
 
-            using (FormMain form = new FormMain())
+            using (FormMain form = new FormMain(file))
             {
-                Assert.Equal(DocumentStatus.Valid, Verify(form, file));
+                Assert.Equal(DocumentStatus.Valid, Private.Get<DocumentStatus>(form, "documentStatus"));
                 Info info = (Info)Private.Get<TreeView>(form, "treeViewSigns").Nodes[0].Tag;
                 Assert.True(info.isXAdESA);
                 Assert.Equal(SignatureAttributesStatus.Valid, info.archiveTimeStampStatus);

@@ -197,6 +197,9 @@ namespace Cryptography2.XAdES
 					idAttribute.Value = this.id;
 					element.Attributes.Append(idAttribute);
 				}
+
+				// CRL values go within CRLValues, as the XAdES schema has them
+				XmlElement crlValues = propertyDocument.CreateElement(this.prefix, "CRLValues", "http://uri.etsi.org/01903/v1.3.2#");
 				
 				foreach(object revocationValue in this.RevocationValues)
 				{
@@ -223,7 +226,7 @@ namespace Cryptography2.XAdES
 						
 						encapsulatedCRLValue.InnerText = Convert.ToBase64String(encapsulatedCRL.Value.RawData);
 						
-						element.AppendChild(encapsulatedCRLValue);
+						crlValues.AppendChild(encapsulatedCRLValue);
 					}
 					else if(revocationValue is EncapsulatedOCSPValue)
 					{
@@ -253,6 +256,9 @@ namespace Cryptography2.XAdES
 					else
 						element.AppendChild((revocationValue as OtherValue).Value);
 				}
+
+				if(crlValues.HasChildNodes)
+					element.PrependChild(crlValues);
 			}
 			else
 				element = this.element;
