@@ -2409,8 +2409,8 @@ namespace CyvoDor
 
 				if(this.comboBoxSigners.Items.Count > 0)
 				{
-					this.comboBoxSigners.Enabled = true;
 					this.comboBoxSigners.Text = item.Content;
+					this.comboBoxSigners.Enabled = true;
 					this.comboBoxSigners.Focus();
 				}
 

@@ -1,0 +1,198 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Cryptography2.Certificates;
+using Cryptography2.CRLs;
+using Cryptography2.CSP;
+using Cryptography2.XAdES;
+using Xunit;
+using Timer = System.Windows.Forms.Timer;
+
+namespace CyvoDor.Tests
+{
+    /// <summary>
+    /// The first tab's jobs around a document: a new one, its certificates, the signature's details, the signer list, viewing a reference.
+    /// </summary>
+    [Collection("PKI")]
+    public class DialogsTests
+    {
+        readonly PkiFixture pki;
+
+        public DialogsTests(PkiFixture pki)
+        {
+            this.pki = pki;
+        }
+
+        // Job 3: a .sxml name not yet on disk starts a new document in its folder; a forbidden character starts none.
+        // Dodaj checks reference names the same way (Polish letters pass).
+        [Fact]
+        public void NewDocumentFromItsName()
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            using (FormMain form = new FormMain(Path.Combine(dir, "Umowa.sxml")))
+            {
+                FormMain.TreeViewDocumentTag document = (FormMain.TreeViewDocumentTag)Assert.Single(Private.Get<TreeView>(form, "treeViewDocument").Nodes.Cast<TreeNode>()).Tag;
+                Assert.Equal(dir, document.path);
+                Assert.True(document.newDocument);
+                Assert.True(Private.Get<Button>(form, "buttonAddReference").Enabled);
+            }
+            using (FormMain form = new FormMain(Path.Combine(dir, "Um#owa.sxml")))
+                Assert.Empty(Private.Get<TreeView>(form, "treeViewDocument").Nodes);
+            Assert.True(FileIO.ValidFileName("zażółć gęślą.pdf"));
+            Assert.False(FileIO.ValidFileName("c#d.txt"));
+        }
+
+        // Job 6: the signer's and the TSA's certificate from the signature tree, each element of the path verified;
+        // an XAdES-A signature's certificate verified from the document's own certificates and CRLs.
+        [Fact]
+        public void CertificateDialogsShowPathAndStatus()
+        {
+            WithSignedDocument((form, dir) =>
+            {
+                Assert.Equal("Certyfikat kwalifikowany > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Jan Testowy Valid",
+                    Dialog<CertificateDialog>(form, "buttonSignerCertificate_Click", Chain));
+                Assert.Equal("Certyfikat kwalifikowanego UZC > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Test Znacznik Czasu Valid",
+                    Dialog<CertificateDialog>(form, "buttonTSACertificate_Click", Chain));
+            });
+            CRLCollection crls = new CRLCollection();
+            crls.Add(new CRL(pki.File("qca.crl")));
+            crls.Add(new CRL(pki.File("qroot.crl")));
+            CertificateDialog archive = new CertificateDialog(new X509Certificate2Collection(new[] { pki["qca"], pki["qroot"] }), crls, new Certificate(pki["revoked"]), DateTime.Now);
+            Private.Call(archive, "FormCertificate_Load", archive, EventArgs.Empty);
+            Assert.Equal("Certyfikat kwalifikowany > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Anna Odwolana Revoked", Chain(archive));
+        }
+
+        // Job 7: the report of the chosen signature.
+        [Fact]
+        public void SignatureDetailsReport()
+        {
+            WithSignedDocument((form, dir) =>
+            {
+                string report = Dialog<FormSignDetails>(form, "buttonSignDetails_Click", d => Private.Get<RichTextBox>(d, "richTextBoxSignDetails").Text);
+                string digest = BitConverter.ToString(SHA256.Create().ComputeHash(File.ReadAllBytes(Path.Combine(dir, "a.txt")))).Replace('-', ' ').ToLower();
+                foreach (string line in new[] { "nazwa: " + Path.Combine(dir, "Umowa.sxml"), "status weryfikacji: Poprawnie zweryfikowany", "podpisujący: Jan Testowy",
+                    "wystawiony przez: Test Kwalifikowany CA", "status certyfikatu: Certyfikat poprawny", "wystawiony przez: Test Znacznik Czasu", "a.txt", "skrót: " + digest, "b.pdf" })
+                    Assert.Contains(line, report);
+            });
+        }
+
+        // Job 9: the qualified signer chosen in StoreDialog (the commercial one sits in the group it refuses) joins the
+        // empty list and is chosen; the list survives a restart.
+        [Fact]
+        public void SignerAddedThroughStoreDialogSurvivesRestart()
+        {
+            Exception error = null;
+            ThreadExceptionEventHandler record = (s, e) => error = e.Exception;
+            Application.ThreadException += record;
+            try
+            {
+                using (FormMain form = new FormMain())
+                {
+                    form.Shown -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), form, "FormMain_Shown"); // no update check
+                    ComboBox signers = Private.Get<ComboBox>(form, "comboBoxSigners");
+                    signers.Items.Clear(); // as Wyczyść leaves it
+                    signers.Enabled = false;
+                    form.Show();
+                    Assert.Equal("0 1", Dialog<StoreDialog>(form, "buttonSignerAdd_Click", dialog =>
+                    {
+                        ListView list = Private.Get<ListView>(dialog, "listViewCertificates");
+                        ListViewItem signer = list.Items.Cast<ListViewItem>().Single(i => (string)i.Tag == pki["signer"].Thumbprint);
+                        signer.Selected = true;
+                        dialog.DialogResult = DialogResult.OK;
+                        return list.Groups.IndexOf(signer.Group) + " " + list.Groups.IndexOf(list.Items.Cast<ListViewItem>().Single(i => (string)i.Tag == pki["commercial"].Thumbprint).Group);
+                    }));
+                    Assert.StartsWith("Jan Testowy (Kwalifikowany, ważny do: ", signers.SelectedItem.ToString());
+                    Private.Call(form, "FormMain_FormClosing", form, new FormClosingEventArgs(CloseReason.UserClosing, false));
+                }
+                using (FormMain form = new FormMain())
+                    Assert.StartsWith("Jan Testowy (Kwalifikowany", Private.Get<ComboBox>(form, "comboBoxSigners").Text);
+                Assert.Null(error);
+            }
+            finally
+            {
+                Application.ThreadException -= record;
+            }
+        }
+
+        // Job 8: Wyświetl hands a reference of the opened document to the opener, asks first for an executable type,
+        // and a missing file is marked (these end in the system's opener or a message box: their inputs here).
+        [Fact]
+        public void ViewReferenceInputs()
+        {
+            WithSignedDocument((form, dir) =>
+            {
+                TreeNode[] references = Private.Get<TreeView>(form, "treeViewDocument").Nodes[0].Nodes.Cast<TreeNode>().ToArray();
+                FormMain.TreeViewDocumentTag text = (FormMain.TreeViewDocumentTag)references[0].Tag, pdf = (FormMain.TreeViewDocumentTag)references[1].Tag;
+                Assert.Equal(new[] { "a", "b" }, references.Select(node => node.Text));
+                Assert.True(text.toOpen && FileIO.FileExists(text.fullName) && !FileIO.FileExecutable(text.fullName));
+                Assert.True(FileIO.FileExecutable(Path.Combine(dir, "run.bat")));
+                File.Delete(Path.Combine(dir, "b.pdf"));
+                Assert.Equal("b (brak pliku)", ((TreeNode)Private.Call(form, "ReferenceNode", pdf)).Text);
+            });
+        }
+
+        // The program started on a document signed by the test signer with a time-stamp from the TSA stand-in (a.txt and
+        // b.pdf in its folder), the CA's and the root's CRLs installed as Aktualizuj installs them (removed afterwards).
+        void WithSignedDocument(Action<FormMain, string> use)
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName, file = Path.Combine(dir, "Umowa.sxml");
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "tekst");
+            File.WriteAllText(Path.Combine(dir, "b.pdf"), "%PDF-1.4");
+            XmlDocument document = null;
+            X509Certificate2 signer = pki["signer"];
+            Assert.Equal(SignProcessStatus.Valid, new NecydaNiaApi().Sign(ref document, file, signer, RSACSP.GetRSACSP(signer, IntPtr.Zero, null), SignatureType.Signature,
+                new ArrayList { Path.Combine(dir, "a.txt"), Path.Combine(dir, "b.pdf") }, new ArrayList { "tempus1.gum.gov.pl" }, true, new WebProxy(), "1.2.3.4.1", "http://www.vendor.example/tsa", 0, null, false));
+            Assert.True(FileIO.FileXmlWrite(document, file));
+            try
+            {
+                foreach (string crl in new[] { "qca.crl", "qroot.crl" })
+                    Assert.True(new CRL(pki.File(crl)).Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
+                using (FormMain form = new FormMain(file))
+                    use(form, dir);
+            }
+            finally
+            {
+                foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
+                    File.Delete(crl);
+            }
+        }
+
+        // Runs the form's handler that shows a modal T, and reads T once it is up; closes it unless read gave it a result.
+        static string Dialog<T>(FormMain form, string handler, Func<T, string> read) where T : Form
+        {
+            string value = null;
+            using (Timer timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += delegate
+                {
+                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                    if (dialog == null || !dialog.Visible)
+                        return;
+                    timer.Stop();
+                    value = read(dialog);
+                    if (dialog.DialogResult == DialogResult.None)
+                        dialog.Close();
+                };
+                timer.Start();
+                Private.Call(form, handler, form, EventArgs.Empty);
+            }
+            return value;
+        }
+
+        // The dialog's certificate type, then its certification path from the root with each element's status.
+        static string Chain(CertificateDialog dialog)
+        {
+            string chain = Private.Get<Label>(dialog, "labelCertificateType").Text;
+            for (TreeNode node = Private.Get<TreeView>(dialog, "treeViewChain").Nodes[0]; node != null; node = node.Nodes.Count > 0 ? node.Nodes[0] : null)
+                chain += " > " + node.Text + " " + node.Tag.GetType().GetField("status").GetValue(node.Tag);
+            return chain;
+        }
+    }
+}
