@@ -13,7 +13,6 @@ using Cryptography2.CRLs;
 using Cryptography2.CSP;
 using Cryptography2.XAdES;
 using Xunit;
-using Timer = System.Windows.Forms.Timer;
 
 namespace CyvoDor.Tests
 {
@@ -30,20 +29,12 @@ namespace CyvoDor.Tests
             this.pki = pki;
         }
 
-        // Job 3: a .sxml name not yet on disk starts a new document in its folder; a forbidden character starts none.
-        // Dodaj checks reference names the same way (Polish letters pass).
+        // Job 3: a .sxml name with a forbidden character starts no new document (SettingsTests starts one); Dodaj checks
+        // reference names the same way (Polish letters pass).
         [Fact]
-        public void NewDocumentFromItsName()
+        public void NewDocumentRefusesForbiddenNames()
         {
-            string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            using (FormMain form = new FormMain(Path.Combine(dir, "Umowa.sxml")))
-            {
-                FormMain.TreeViewDocumentTag document = (FormMain.TreeViewDocumentTag)Assert.Single(Private.Get<TreeView>(form, "treeViewDocument").Nodes.Cast<TreeNode>()).Tag;
-                Assert.Equal(dir, document.path);
-                Assert.True(document.newDocument);
-                Assert.True(Private.Get<Button>(form, "buttonAddReference").Enabled);
-            }
-            using (FormMain form = new FormMain(Path.Combine(dir, "Um#owa.sxml")))
+            using (FormMain form = new FormMain(Path.Combine(Path.GetTempPath(), "Um#owa.sxml")))
                 Assert.Empty(Private.Get<TreeView>(form, "treeViewDocument").Nodes);
             Assert.True(FileIO.ValidFileName("zażółć gęślą.pdf"));
             Assert.False(FileIO.ValidFileName("c#d.txt"));
@@ -168,21 +159,13 @@ namespace CyvoDor.Tests
         static string Dialog<T>(FormMain form, string handler, Func<T, string> read) where T : Form
         {
             string value = null;
-            using (Timer timer = new Timer { Interval = 100 })
+            SettingsTests.WhenShown<T>(dialog =>
             {
-                timer.Tick += delegate
-                {
-                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
-                    if (dialog == null || !dialog.Visible)
-                        return;
-                    timer.Stop();
-                    value = read(dialog);
-                    if (dialog.DialogResult == DialogResult.None)
-                        dialog.Close();
-                };
-                timer.Start();
-                Private.Call(form, handler, form, EventArgs.Empty);
-            }
+                value = read(dialog);
+                if (dialog.DialogResult == DialogResult.None)
+                    dialog.Close();
+            });
+            Private.Call(form, handler, form, EventArgs.Empty);
             return value;
         }
 

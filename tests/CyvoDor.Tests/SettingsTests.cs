@@ -26,7 +26,7 @@ namespace CyvoDor.Tests
         }
 
         // Fills the next dialog of type T when its ShowDialog has shown it.
-        private static void WhenShown<T>(Action<T> fill) where T : Form
+        internal static void WhenShown<T>(Action<T> fill) where T : Form
         {
             Timer timer = new Timer { Interval = 50 };
             timer.Tick += delegate
