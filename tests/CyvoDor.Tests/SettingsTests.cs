@@ -213,6 +213,7 @@ namespace CyvoDor.Tests
         public void SecondStartOpensNoWindow()
         {
             string lockPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SYMERA QuaveLio.lock");
+            Directory.CreateDirectory(Path.GetDirectoryName(lockPath));
             using (FileStream first = new FileStream(lockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 first.Lock(0, 1);
