@@ -143,15 +143,13 @@ namespace CyvoDor.Tests
             Assert.True(FileIO.FileXmlWrite(document, file));
             try
             {
-                foreach (string crl in new[] { "qca.crl", "qroot.crl" })
-                    Assert.True(new CRL(pki.File(crl)).Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
+                pki.Crls(true);
                 using (FormMain form = new FormMain(file))
                     use(form, dir);
             }
             finally
             {
-                foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
-                    File.Delete(crl);
+                pki.Crls(false);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
+using Cryptography2.CRLs;
 using Xunit;
 
 namespace CyvoDor.Tests
@@ -20,8 +21,17 @@ namespace CyvoDor.Tests
                 TestCertificates.Run("rm", "-rf " + Dir); // made anew before its CRLs (30 days) run out
             TestCertificates.Run("sh", stubs + "pki.sh " + Dir);
             TestCertificates.Run("sh", stubs + "win32/install.sh " + Dir);
+            Crls(false);
+        }
+
+        // The CA store's CRLs: none, or the qualified CA's and root's, installed as Aktualizuj installs them.
+        public void Crls(bool installed)
+        {
             foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
                 System.IO.File.Delete(crl);
+            if (installed)
+                foreach (string ca in new[] { "qca", "qroot" })
+                    Assert.True(new CRL(File(ca + ".crl")).Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
         }
 
         public X509Certificate2 this[string name]

@@ -2,13 +2,8 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
-using Cryptography2.Certificates;
-using Cryptography2.CertificatesStore;
 using Cryptography2.CRLs;
-using Cryptography2.RFC3161;
 using Xunit;
 using TimeZoneConverter = global::TimeZone.TimeZoneConverter;
 
@@ -50,25 +45,6 @@ namespace CyvoDor.Tests
             {
                 TestCertificates.Run("kill", "-CONT " + tempus1);
             }
-        }
-
-        // A time-stamp request as NecydaNiaApi.Sign makes it, unsigned (0), signed by the signer (1) or by an
-        // authorizing certificate (2), comes back granted, verified, with its nonce, from a qualified TSA.
-        [Theory]
-        [InlineData(0, null)]
-        [InlineData(1, "signer")]
-        [InlineData(2, "commercial")]
-        public void TimeStampIsGrantedAndVerified(int authorize, string authorizing)
-        {
-            long nonce = DateTime.Now.Ticks;
-            TimeStamp timestamp = new TimeStamp("1.3.14.3.2.26", SHA1.Create().ComputeHash(new byte[] { 1 }), "1.2.3.4.1", nonce, true);
-            if (authorize > 0)
-                Assert.True(timestamp.SignRequest(Store.FindCertificate(StoreName.My, StoreLocation.CurrentUser, pki[authorizing].Thumbprint), "1.3.14.3.2.26"));
-            Assert.True(timestamp.GetResponse("http://www.vendor.example/tsa", new WebProxy()));
-            Assert.True(timestamp.VerifyResponse());
-            Assert.Equal(PkiStatus.Granted, timestamp.Response.status.status);
-            Assert.Equal(nonce, timestamp.Response.tstInfo.nonce);
-            Assert.Equal(X509Type.QualifiedTSA, new Certificate(timestamp.X509Tsa).Type.Value);
         }
 
         // The CRL refresh downloads the CRL directly, and through the proxy as FormMain sets it (a name only the proxy reaches).

@@ -84,8 +84,7 @@ namespace CyvoDor.Tests
                 Assert.True(refresh.CloseAfter);
             }
             Assert.Equal(X509CertificateStatus.Valid, new Certificate(pki["signer"]).Verify(StoreName.CertificateAuthority, StoreLocation.CurrentUser, DateTime.UtcNow));
-            foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
-                File.Delete(crl);
+            pki.Crls(false);
         }
 
         // Job 12: a TSA added with an authorizing certificate picked in StoreDialog and the proxy flag; the first tab's

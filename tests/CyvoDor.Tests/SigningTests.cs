@@ -38,7 +38,7 @@ namespace CyvoDor.Tests
         // The CA store is left as the fixture gives it: without CRLs.
         public void Dispose()
         {
-            Crls(false);
+            pki.Crls(false);
         }
 
         // Job 4 (sign): a new document signed without a time-stamp and with one (signer's / authenticating certificate
@@ -49,7 +49,7 @@ namespace CyvoDor.Tests
         [InlineData(2)]
         public void NewDocumentSignsAndVerifiesValid(int authorize)
         {
-            Crls(true);
+            pki.Crls(true);
             string document = NewDocument();
             Assert.Equal(SignProcessStatus.Valid, Sign(document, SignatureType.Signature, References(document), authorize, "signer"));
             using (FormMain form = new FormMain())
@@ -72,7 +72,7 @@ namespace CyvoDor.Tests
         [Fact]
         public void CountersignatureNestsOverTheSignatureItSigns()
         {
-            Crls(true);
+            pki.Crls(true);
             string document = NewDocument();
             Assert.Equal(SignProcessStatus.Valid, Sign(document, SignatureType.Signature, References(document), -1, "signer"));
             Thread.Sleep(1100);
@@ -100,14 +100,14 @@ namespace CyvoDor.Tests
         [Fact]
         public void OpenedDocumentsVerify()
         {
-            Crls(false);
+            pki.Crls(false);
             string revoked = NewDocument(), signed = NewDocument();
             Assert.Equal(SignProcessStatus.Valid, Sign(revoked, SignatureType.Signature, References(revoked), -1, "revoked"));
             Assert.Equal(SignProcessStatus.Valid, Sign(signed, SignatureType.Signature, References(signed), -1, "signer"));
             using (FormMain form = new FormMain())
             {
                 Assert.Equal(DocumentStatus.Incomplete, Verify(form, revoked));
-                Crls(true);
+                pki.Crls(true);
                 Assert.Equal(DocumentStatus.NotValid, Verify(form, revoked));
                 Assert.Equal(X509CertificateStatus.Revoked, ((Info)Private.Get<TreeView>(form, "treeViewSigns").Nodes[0].Tag).x509Status);
 
@@ -129,7 +129,7 @@ namespace CyvoDor.Tests
         [Fact]
         public void XadesADocumentVerifiesFromItsOwnValues()
         {
-            Crls(false);
+            pki.Crls(false);
             string file = NewDocument();
             Assert.Equal(SignProcessStatus.Valid, Sign(file, SignatureType.Signature, References(file), 0, "signer"));
             XmlDocument document = new NecydaNiaApi().XmlDSigDocumentLoad(file);
@@ -232,16 +232,6 @@ namespace CyvoDor.Tests
         private static ArrayList References(string document)
         {
             return new ArrayList { Path.Combine(Path.GetDirectoryName(document), "umowa.txt") };
-        }
-
-        // The CA store's CRLs: none, or the qualified CA's and root's.
-        private void Crls(bool installed)
-        {
-            foreach (string crl in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono/certs/CA"), "*.crl"))
-                File.Delete(crl);
-            if (installed)
-                foreach (string ca in new[] { "qca", "qroot" })
-                    Assert.True(new CRL(pki.File(ca + ".crl")).Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
         }
     }
 }

@@ -71,6 +71,7 @@ namespace CyvoDor.Tests
         [Fact]
         public void InstalledCrlDecidesVerify()
         {
+            pki.Crls(false);
             Certificate signer = new Certificate(pki["signer"]), revoked = new Certificate(pki["revoked"]);
             Assert.Equal(X509CertificateStatus.CrlNotFound, signer.Verify(StoreName.CertificateAuthority, StoreLocation.CurrentUser, DateTime.UtcNow));
 
