@@ -1,6 +1,7 @@
 #!/bin/sh
 # Stand-in for a qualified and a commercial certification authority: makes the test PKI with openssl.
-# Usage: stubs/pki.sh DIR   (does nothing when DIR/done exists)
+# Usage: stubs/pki.sh DIR   (does nothing when DIR/done is younger than 20 days; else makes DIR anew, before
+# its CRLs, valid for 30 days, run out)
 # DIR gets, in PEM (.pem/.key), DER CRLs (.crl) and PKCS#12 without password (.p12):
 #   qroot   qualified root; its Subject Key Identifier is the one X509CertificateType calls qualified
 #   qca     qualified CA under qroot          qca.crl  its CRL (CRL number, AKI; revoked.pem keyCompromise with invalidity date)
@@ -9,8 +10,8 @@
 #   croot   commercial root                   commercial  certificate under croot; croot.crl its CRL
 set -e
 D=$1
-[ -f "$D/done" ] && exit 0
-mkdir -p "$D"; cd "$D"
+[ -n "$(find "$D/done" -mtime -20 2>/dev/null)" ] && exit 0
+rm -rf "$D"; mkdir -p "$D"; cd "$D"
 cat > ext.cnf <<'CNF'
 [root]
 basicConstraints=critical,CA:TRUE

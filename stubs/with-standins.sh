@@ -5,10 +5,11 @@
 #   names: stubs/hosts bind-mounted over /etc/hosts in COMMAND's own mount namespace (unshare -m);
 #   the test PKI (stubs/pki.sh into ~/.cache/cyvodor-pki), imported by stubs/win32/install.sh when that exists.
 # COMMAND runs with MONO_IOMAP=all, under xvfb-run when no DISPLAY is set, and STANDINS_DIR naming a folder with
-# `version` (the version that version.xml carries; remove it and the update server answers 503) and
-# `tempus1.pid` (tempus1's chronyd). The stand-ins stop when COMMAND ends; its exit code is returned.
-# In the program's settings: TSA http://www.vendor.example/tsa (policy 1.2.3.4.1 or any OID), CRL distribution
-# points http://www.vendor.example/crl/qca.crl, .../qroot.crl, .../croot.crl, proxy http://localhost:80/.
+# `version` (the version that version.xml carries; remove it and the update server answers 503),
+# `tempus1.pid` (tempus1's chronyd), and `proxy.log` (the logins the proxy got). The stand-ins stop when COMMAND
+# ends; its exit code is returned.
+# In the program's settings: TSA http://www.vendor.example/tsa (policy 1.2.3.4.1 or 1.2.3.4.2), CRL distribution
+# points http://www.vendor.example/crl/qca.crl, .../qroot.crl, .../croot.crl, proxy http://localhost:80/ with a login.
 # Needs root (ports 80 and 123, unshare). Usage: stubs/with-standins.sh COMMAND [ARGS...]
 set -e
 STUBS=$(cd "$(dirname "$0")" && pwd)

@@ -365,7 +365,10 @@ namespace CyvoDor
             }
             try
             {
-                foreach (string subKeyName in key.GetSubKeyNames())
+                // nazwy kluczy posortowane, jak je podaje rejestr Windows i jak je układa lista urzędów
+                string[] subKeyNames = key.GetSubKeyNames();
+                Array.Sort(subKeyNames, StringComparer.CurrentCulture);
+                foreach (string subKeyName in subKeyNames)
                 {
                     ListViewItem item = new ListViewItem(subKeyName);
 
@@ -500,7 +503,10 @@ namespace CyvoDor
                 myStore.Open(OpenFlags.OpenExistingOnly);
                 X509Certificate2Collection collectionAll = myStore.Certificates;
 
-                foreach (string valueName in key.GetValueNames())
+                // wartości w kolejności zapisu (0, 1, ...), jak je podaje rejestr Windows
+                string[] valueNames = key.GetValueNames();
+                Array.Sort(valueNames, (a, b) => int.Parse(a).CompareTo(int.Parse(b)));
+                foreach (string valueName in valueNames)
                 {
                     X509Certificate2Collection collection = collectionAll.Find(X509FindType.FindByThumbprint, key.GetValue(valueName).ToString(), false);
                     if (collection.Count > 0)

@@ -359,6 +359,7 @@ namespace CyvoDor
 			// 
 			// contextMenuStripDocuments
 			// 
+			this.toolStripMenuItemDocumentOpen.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.O | System.Windows.Forms.Keys.Control)));
 			this.contextMenuStripDocuments.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.nowyToolStripMenuItem,
             this.toolStripMenuItemAddReference,
@@ -401,7 +402,6 @@ namespace CyvoDor
 			// 
 			this.toolStripMenuItemDocumentOpen.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
 			this.toolStripMenuItemDocumentOpen.Name = "toolStripMenuItemDocumentOpen";
-			this.toolStripMenuItemDocumentOpen.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.O | System.Windows.Forms.Keys.Control)));
 			this.toolStripMenuItemDocumentOpen.Size = new System.Drawing.Size(172, 22);
 			this.toolStripMenuItemDocumentOpen.Text = "Otwórz...";
 			this.toolStripMenuItemDocumentOpen.Click += new System.EventHandler(this.toolStripMenuItemDocumentOpen_Click);
@@ -664,6 +664,9 @@ namespace CyvoDor
 			// 
 			// contextMenuStripCRL
 			// 
+			this.toolStripMenuItemCRLAdd.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.N | System.Windows.Forms.Keys.Control)));
+			this.toolStripMenuItemCRLDelete.ShortcutKeys = System.Windows.Forms.Keys.Delete;
+			this.toolStripMenuItemCRLSelectAll.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control)));
 			this.contextMenuStripCRL.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripMenuItemCRLAdd,
             this.toolStripMenuItemCRLEdit,
@@ -677,7 +680,6 @@ namespace CyvoDor
 			// toolStripMenuItemCRLAdd
 			// 
 			this.toolStripMenuItemCRLAdd.Name = "toolStripMenuItemCRLAdd";
-			this.toolStripMenuItemCRLAdd.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.N | System.Windows.Forms.Keys.Control)));
 			this.toolStripMenuItemCRLAdd.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLAdd.Text = "Dodaj...";
 			this.toolStripMenuItemCRLAdd.Click += new System.EventHandler(this.toolStripMenuItemCRLAdd_Click);
@@ -692,7 +694,6 @@ namespace CyvoDor
 			// toolStripMenuItemCRLDelete
 			// 
 			this.toolStripMenuItemCRLDelete.Name = "toolStripMenuItemCRLDelete";
-			this.toolStripMenuItemCRLDelete.ShortcutKeys = System.Windows.Forms.Keys.Delete;
 			this.toolStripMenuItemCRLDelete.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLDelete.Text = "Usuń";
 			this.toolStripMenuItemCRLDelete.Click += new System.EventHandler(this.toolStripMenuItemCRLDelete_Click);
@@ -705,7 +706,6 @@ namespace CyvoDor
 			// toolStripMenuItemCRLSelectAll
 			// 
 			this.toolStripMenuItemCRLSelectAll.Name = "toolStripMenuItemCRLSelectAll";
-			this.toolStripMenuItemCRLSelectAll.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control)));
 			this.toolStripMenuItemCRLSelectAll.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLSelectAll.Text = "Zaznacz wszystkie";
 			this.toolStripMenuItemCRLSelectAll.Click += new System.EventHandler(this.toolStripMenuItemCRLSelectAll_Click);
@@ -1453,6 +1453,7 @@ namespace CyvoDor
 
 			if(this.startUpparam != String.Empty)
 			{
+				this.startUpparam = startUpparam = Path.GetFullPath(startUpparam);
 				this.Cursor = Cursors.WaitCursor;
 
 				string message = String.Format("Wskazany dokument {0} \r\nnie zawiera podpisów lub jest niepoprawny.\r\n\r\nDokument nie zostanie otwarty.", startUpparam);

@@ -129,6 +129,29 @@ namespace CyvoDor.Tests
             });
         }
 
+        // Jobs 2 and 10: a menu's shortcut as the focused control gets it: Ctrl+O in the document tree shows the open
+        // dialog, Ctrl+A in the CRL list selects every point.
+        [Fact]
+        public void MenuShortcutsReachTheirItems()
+        {
+            using (FormMain form = new FormMain())
+            {
+                Assert.Equal("Otwieranie dokumentu", Dialog<Form>(form, () => Key(Private.Get<TreeView>(form, "treeViewDocument"), Keys.Control | Keys.O), dialog => dialog.Text));
+                ListView crl = Private.Get<ListView>(form, "listViewCRL");
+                crl.Items.Clear();
+                crl.Items.AddRange(new[] { new ListViewItem("a"), new ListViewItem("b") });
+                Assert.True(Key(crl, Keys.Control | Keys.A));
+                Assert.Equal(2, crl.SelectedItems.Count);
+            }
+        }
+
+        // A key pressed in the control, as Form.ProcessCmdKey gets it; true when a shortcut took it.
+        static bool Key(Control control, Keys keys)
+        {
+            object[] arguments = { Message.Create(control.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)(int)(keys & Keys.KeyCode), IntPtr.Zero), keys };
+            return (bool)Private.Call(control, "ProcessCmdKey", arguments);
+        }
+
         // The program started on a document signed by the test signer with a time-stamp from the TSA stand-in (a.txt and
         // b.pdf in its folder), the CA's and the root's CRLs installed as Aktualizuj installs them (removed afterwards).
         void WithSignedDocument(Action<FormMain, string> use)
@@ -156,6 +179,11 @@ namespace CyvoDor.Tests
         // Runs the form's handler that shows a modal T, and reads T once it is up; closes it unless read gave it a result.
         static string Dialog<T>(FormMain form, string handler, Func<T, string> read) where T : Form
         {
+            return Dialog(form, () => Private.Call(form, handler, form, EventArgs.Empty), read);
+        }
+
+        static string Dialog<T>(FormMain form, Func<object> show, Func<T, string> read) where T : Form
+        {
             string value = null;
             SettingsTests.WhenShown<T>(dialog =>
             {
@@ -163,7 +191,7 @@ namespace CyvoDor.Tests
                 if (dialog.DialogResult == DialogResult.None)
                     dialog.Close();
             });
-            Private.Call(form, handler, form, EventArgs.Empty);
+            show();
             return value;
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 namespace CyvoDor.Tests
 {
     /// <summary>
-    /// The test PKI of stubs/pki.sh (kept in ~/.cache/cyvodor-pki, made anew every 20 days), set up for the current user by
+    /// The test PKI of stubs/pki.sh (kept in ~/.cache/cyvodor-pki), set up for the current user by
     /// stubs/win32/install.sh; the CA store starts without CRLs.
     /// </summary>
     public class PkiFixture
@@ -17,8 +17,6 @@ namespace CyvoDor.Tests
         public PkiFixture()
         {
             string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/"));
-            if (System.IO.File.GetLastWriteTimeUtc(File("done")) < DateTime.UtcNow.AddDays(-20))
-                TestCertificates.Run("rm", "-rf " + Dir); // made anew before its CRLs (30 days) run out
             TestCertificates.Run("sh", stubs + "pki.sh " + Dir);
             TestCertificates.Run("sh", stubs + "win32/install.sh " + Dir);
             Crls(false);

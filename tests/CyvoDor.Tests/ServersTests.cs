@@ -3,7 +3,6 @@ using System.Collections;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
-using Cryptography2.CRLs;
 using Xunit;
 using TimeZoneConverter = global::TimeZone.TimeZoneConverter;
 
@@ -45,17 +44,6 @@ namespace CyvoDor.Tests
             {
                 TestCertificates.Run("kill", "-CONT " + tempus1);
             }
-        }
-
-        // The CRL refresh downloads the CRL directly, and through the proxy as FormMain sets it (a name only the proxy reaches).
-        [Fact]
-        public void CrlDownloadsDirectlyAndThroughProxy()
-        {
-            WebProxy proxy = new WebProxy(new Uri("http://localhost:80/"));
-            proxy.Credentials = new NetworkCredential("jan", "haslo");
-            string thumbprint = new CRL(pki.File("qca.crl")).Thumbprint;
-            Assert.Equal(thumbprint, new CRL("http://www.vendor.example/crl/qca.crl", new WebProxy()).Thumbprint);
-            Assert.Equal(thumbprint, new CRL("http://crl.example.invalid/crl/qca.crl", proxy).Thumbprint);
         }
 
         // The update check reads version.xml: a newer version, the same version, and "cannot check" when the server fails.

@@ -7,6 +7,7 @@ using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Cryptography2.Certificates;
+using Cryptography2.CRLs;
 using Microsoft.Win32;
 using Xunit;
 
@@ -126,6 +127,48 @@ namespace CyvoDor.Tests
             }
         }
 
+        // Jobs 12 and 9 after a restart (Mono's registry gives key and value names out of order): with the TSA list shown,
+        // and so sorted, each TSA chosen on the first tab hands signing its own address; the signers keep their saved order.
+        [Fact]
+        public void TsaChosenAndSignersFollowTheSavedOrder()
+        {
+            string tsa = @"Software\BRILADOR Misanor\SYMERA QuaveLio\RepositoryTSA", signers = @"Software\BRILADOR Misanor\SYMERA QuaveLio\Signers";
+            Registry.CurrentUser.DeleteSubKeyTree(tsa, false);
+            Registry.CurrentUser.DeleteSubKeyTree(signers, false);
+            foreach (string name in new[] { "uzc-uwierz", "uzc-brak", "zeta", "uzc-podpis", "alfa" })
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(tsa + "\\" + name))
+                {
+                    key.SetValue("Policy", "1.2.3.4.1");
+                    key.SetValue("Address", "http://www.vendor.example/tsa?" + name);
+                    key.SetValue("Authorize", 0, RegistryValueKind.DWord);
+                    key.SetValue("UseProxy", 0, RegistryValueKind.DWord);
+                }
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(signers))
+                for (int i = 0; i < 3; i++)
+                    key.SetValue(i.ToString(), pki[i == 1 ? "revoked" : "signer"].Thumbprint);
+            try
+            {
+                using (FormMain form = new FormMain())
+                {
+                    Assert.NotEqual(IntPtr.Zero, Private.Get<ListView>(form, "listViewTSA").Handle);
+                    ComboBox combo = Private.Get<ComboBox>(form, "comboBoxTSA");
+                    for (int i = 1; i < combo.Items.Count; i++)
+                    {
+                        combo.SelectedIndex = i;
+                        object[] chosen = { null, null, 0, null, false };
+                        Assert.True((bool)Private.Call(form, "SignatureWithTimeStamp", chosen));
+                        Assert.Equal("http://www.vendor.example/tsa?" + combo.Items[i], chosen[0]);
+                    }
+                    Assert.Equal(new[] { "Jan", "Anna", "Jan" }, Private.Get<ComboBox>(form, "comboBoxSigners").Items.Cast<object>().Select(item => item.ToString().Split(' ')[0]));
+                }
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(tsa, false);
+                Registry.CurrentUser.DeleteSubKeyTree(signers, false);
+            }
+        }
+
         // Job 13: the chosen NTP server heads the list handed to signing, the other follows.
         [Fact]
         public void ChosenNtpServerIsAskedFirst()
@@ -138,7 +181,9 @@ namespace CyvoDor.Tests
             }
         }
 
-        // Job 14: a proxy with login and password set in FormProxy is kept with the password encrypted and read back.
+        // Job 14: a proxy with login and password set in FormProxy is kept with the password encrypted and read back; a
+        // download through it (a name only the proxy reaches) hands the proxy the login when it asks; set without a login,
+        // the download fails as the program's CRL download fails.
         [Fact]
         public void ProxyIsKeptWithEncryptedPassword()
         {
@@ -162,6 +207,17 @@ namespace CyvoDor.Tests
                 WebProxy proxy = Private.Get<WebProxy>(form, "proxy");
                 Assert.Equal("http://localhost/", proxy.Address.AbsoluteUri);
                 Assert.Equal("tajne", ((NetworkCredential)proxy.Credentials).Password);
+                string log = Path.Combine(Environment.GetEnvironmentVariable("STANDINS_DIR"), "proxy.log");
+                File.Delete(log);
+                Assert.Equal(new CRL(pki.File("qca.crl")).Thumbprint, new CRL("http://crl.example.invalid/crl/qca.crl", proxy).Thumbprint);
+                Assert.Equal(new[] { "jan" }, File.ReadAllLines(log));
+                WhenShown<FormProxy>(without =>
+                {
+                    Click(without, "checkBoxProxyCredentials");
+                    Click(without, "buttonSubmit");
+                });
+                Private.Call(form, "buttonLanSettings_Click", null, EventArgs.Empty);
+                Assert.Throws<InvalidOperationException>(() => new CRL("http://crl.example.invalid/crl/qca.crl", Private.Get<WebProxy>(form, "proxy")));
             }
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\BRILADOR Misanor\SYMERA QuaveLio\LANSettings");
         }
@@ -195,19 +251,23 @@ namespace CyvoDor.Tests
             }
         }
 
-        // Job 1: a name ending in .sxml that does not exist yet begins a new document.
+        // Job 1: a name ending in .sxml that does not exist yet begins a new document; given relative to the working
+        // folder, its folder is the absolute one that Dodaj compares with the files chosen there.
         [Fact]
         public void NewSxmlArgumentBeginsNewDocument()
         {
-            using (FormMain form = new FormMain(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "nowy.sxml")))
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "dok3")).FullName;
+            Directory.SetCurrentDirectory(folder);
+            using (FormMain form = new FormMain(Path.Combine("..", "dok3", "nowy.sxml")))
             {
                 TreeNode document = Assert.Single(Private.Get<TreeView>(form, "treeViewDocument").Nodes.Cast<TreeNode>());
                 Assert.Equal("nowy", document.Text);
                 Assert.True(((FormMain.TreeViewDocumentTag)document.Tag).newDocument);
+                Assert.Equal(FileIO.FilePath(Path.Combine(folder, "a.txt")), ((FormMain.TreeViewDocumentTag)document.Tag).path);
             }
         }
 
-        // Job 1: while one instance holds the lock, a second start ends without opening a window.
+        // Job 1: while one instance holds the lock, a second start ends, without error, before it opens a window.
         [Fact]
         public void SecondStartOpensNoWindow()
         {
@@ -222,6 +282,7 @@ namespace CyvoDor.Tests
                     if (!ended)
                         second.Kill();
                     Assert.True(ended);
+                    Assert.Equal(0, second.ExitCode);
                 }
             }
         }

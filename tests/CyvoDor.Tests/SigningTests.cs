@@ -163,10 +163,11 @@ namespace CyvoDor.Tests
             }
         }
 
-        // Job 4, errors: both NTP servers down (GetSigningTimeFailt and its message); the signer's certificate gone from the
-        // store leaves FormMain no signer's certificate ("Brak certyfikatu podpisującego").
+        // Job 4, errors: both NTP servers down (GetSigningTimeFailt and its message); a TSA entry with a policy the TSA does
+        // not serve (its rejection: ResponseBadStatus); the signer's certificate gone from the store leaves FormMain no
+        // signer's certificate ("Brak certyfikatu podpisującego").
         [Fact]
-        public void SigningFailsWithoutTimeServersOrSignerCertificate()
+        public void SigningFailsWithoutTimeServersTsaPolicyOrSignerCertificate()
         {
             string document = NewDocument(), standins = Environment.GetEnvironmentVariable("STANDINS_DIR");
             string tempus = File.ReadAllText(Path.Combine(standins, "tempus1.pid")).Trim() + " " + File.ReadAllText(Path.Combine(standins, "tempus2.pid")).Trim();
@@ -182,6 +183,7 @@ namespace CyvoDor.Tests
             }
             Assert.Equal(SignProcessStatus.GetSigningTimeFailt, status);
             Assert.StartsWith("Wystąpił błąd pobierania czasu złożenia podpisu.", Cryptography2.XAdES.Signature.StatusFriendlyName(status, document));
+            Assert.Equal(SignProcessStatus.ResponseBadStatus, Sign(document, SignatureType.Signature, References(document), 0, "signer", "1.2.3.4.9"));
 
             X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
@@ -202,15 +204,15 @@ namespace CyvoDor.Tests
         }
 
         // As FormSign signs: the signer's key from RSACSP, NecydaNiaApi.Sign or Countersign, the document written.
-        private SignProcessStatus Sign(string file, SignatureType type, ArrayList references, int authorize, string signer)
+        private SignProcessStatus Sign(string file, SignatureType type, ArrayList references, int authorize, string signer, string policy = "1.2.3.4.1")
         {
             X509Certificate2 x509 = Store.FindCertificate(StoreName.My, StoreLocation.CurrentUser, pki[signer].Thumbprint);
             X509Certificate2 authorizing = Store.FindCertificate(StoreName.My, StoreLocation.CurrentUser, pki["commercial"].Thumbprint);
             XmlDocument document = null;
             NecydaNiaApi api = new NecydaNiaApi();
             SignProcessStatus status = type == SignatureType.Countersignature
-                ? api.Countersign(ref document, file, x509, RSACSP.GetRSACSP(x509, IntPtr.Zero, null), type, references, Ntp, authorize >= 0, new WebProxy(), "1.2.3.4.1", Tsa, authorize, authorizing, false)
-                : api.Sign(ref document, file, x509, RSACSP.GetRSACSP(x509, IntPtr.Zero, null), type, references, Ntp, authorize >= 0, new WebProxy(), "1.2.3.4.1", Tsa, authorize, authorizing, false);
+                ? api.Countersign(ref document, file, x509, RSACSP.GetRSACSP(x509, IntPtr.Zero, null), type, references, Ntp, authorize >= 0, new WebProxy(), policy, Tsa, authorize, authorizing, false)
+                : api.Sign(ref document, file, x509, RSACSP.GetRSACSP(x509, IntPtr.Zero, null), type, references, Ntp, authorize >= 0, new WebProxy(), policy, Tsa, authorize, authorizing, false);
             return status == SignProcessStatus.Valid && !FileIO.FileXmlWrite(document, file) ? SignProcessStatus.SaveDocumentFailt : status;
         }
 

@@ -57,11 +57,6 @@ namespace Cryptography2.BigInteger
             return text.ToString();
         }
 
-        public override string ToString()
-        {
-            return ToString(10);
-        }
-
         /// <summary>
         /// n shifted right by s bits with zeros coming in at the top (Java's n &gt;&gt;&gt; s).
         /// </summary>
