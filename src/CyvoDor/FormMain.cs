@@ -1461,7 +1461,7 @@ namespace CyvoDor
 				{
 					if(DocumentOpen(this.startUpparam, ref message))
 					{
-						Directory.SetCurrentDirectory(Path.GetDirectoryName(Path.GetFullPath(this.startUpparam)));
+						Directory.SetCurrentDirectory(Path.GetDirectoryName(this.startUpparam));
 						documentStatus = this.VerifyDocument(startUpparam);
 
 						if(documentStatus != DocumentStatus.BadFormat)

@@ -15,12 +15,6 @@ namespace CyvoDor.Tests
     public class ServersTests
     {
         private static readonly string Standins = Environment.GetEnvironmentVariable("STANDINS_DIR");
-        private readonly PkiFixture pki;
-
-        public ServersTests(PkiFixture pki)
-        {
-            this.pki = pki;
-        }
 
         // The signing time comes from tempus1, and from tempus2 while tempus1 does not answer.
         [Fact]
