@@ -664,9 +664,6 @@ namespace CyvoDor
 			// 
 			// contextMenuStripCRL
 			// 
-			this.toolStripMenuItemCRLAdd.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.N | System.Windows.Forms.Keys.Control)));
-			this.toolStripMenuItemCRLDelete.ShortcutKeys = System.Windows.Forms.Keys.Delete;
-			this.toolStripMenuItemCRLSelectAll.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control)));
 			this.contextMenuStripCRL.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripMenuItemCRLAdd,
             this.toolStripMenuItemCRLEdit,
@@ -680,6 +677,7 @@ namespace CyvoDor
 			// toolStripMenuItemCRLAdd
 			// 
 			this.toolStripMenuItemCRLAdd.Name = "toolStripMenuItemCRLAdd";
+			this.toolStripMenuItemCRLAdd.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.N | System.Windows.Forms.Keys.Control)));
 			this.toolStripMenuItemCRLAdd.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLAdd.Text = "Dodaj...";
 			this.toolStripMenuItemCRLAdd.Click += new System.EventHandler(this.toolStripMenuItemCRLAdd_Click);
@@ -694,6 +692,7 @@ namespace CyvoDor
 			// toolStripMenuItemCRLDelete
 			// 
 			this.toolStripMenuItemCRLDelete.Name = "toolStripMenuItemCRLDelete";
+			this.toolStripMenuItemCRLDelete.ShortcutKeys = System.Windows.Forms.Keys.Delete;
 			this.toolStripMenuItemCRLDelete.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLDelete.Text = "Usuń";
 			this.toolStripMenuItemCRLDelete.Click += new System.EventHandler(this.toolStripMenuItemCRLDelete_Click);
@@ -706,6 +705,7 @@ namespace CyvoDor
 			// toolStripMenuItemCRLSelectAll
 			// 
 			this.toolStripMenuItemCRLSelectAll.Name = "toolStripMenuItemCRLSelectAll";
+			this.toolStripMenuItemCRLSelectAll.ShortcutKeys = ((System.Windows.Forms.Keys)((System.Windows.Forms.Keys.A | System.Windows.Forms.Keys.Control)));
 			this.toolStripMenuItemCRLSelectAll.Size = new System.Drawing.Size(212, 22);
 			this.toolStripMenuItemCRLSelectAll.Text = "Zaznacz wszystkie";
 			this.toolStripMenuItemCRLSelectAll.Click += new System.EventHandler(this.toolStripMenuItemCRLSelectAll_Click);

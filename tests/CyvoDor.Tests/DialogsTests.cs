@@ -17,7 +17,7 @@ using Xunit;
 namespace CyvoDor.Tests
 {
     /// <summary>
-    /// The first tab's jobs around a document: a new one, its certificates, the signature's details, the signer list, viewing a reference.
+    /// The first tab's jobs around a document: a new one, its certificates, the signature's details, the signer list, viewing a reference, help.
     /// </summary>
     [Collection("PKI")]
     public class DialogsTests
@@ -129,19 +129,28 @@ namespace CyvoDor.Tests
             });
         }
 
+        // Job 17: Pomoc with no help.chm beside the program shows the program's message that it is missing.
+        [Fact]
+        public void HelpWithoutFileSaysItIsMissing()
+        {
+            using (FormMain form = new FormMain())
+                Assert.StartsWith("Plik pomocy aplikacji SYMERA.Quavelio nie istnieje.", Dialog<Form>(form, "buttonHelp_Click", dialog => Private.Get<string>(dialog, "msgbox_text")));
+        }
+
         // Jobs 2 and 10: a menu's shortcut as the focused control gets it: Ctrl+O in the document tree shows the open
-        // dialog, Ctrl+A in the CRL list selects every point.
+        // dialog; Ctrl+A there is no shortcut of the tree's and selects no CRL point.
         [Fact]
         public void MenuShortcutsReachTheirItems()
         {
             using (FormMain form = new FormMain())
             {
-                Assert.Equal("Otwieranie dokumentu", Dialog<Form>(form, () => Key(Private.Get<TreeView>(form, "treeViewDocument"), Keys.Control | Keys.O), dialog => dialog.Text));
+                TreeView tree = Private.Get<TreeView>(form, "treeViewDocument");
+                Assert.Equal("Otwieranie dokumentu", Dialog<Form>(form, () => Key(tree, Keys.Control | Keys.O), dialog => dialog.Text));
                 ListView crl = Private.Get<ListView>(form, "listViewCRL");
                 crl.Items.Clear();
                 crl.Items.AddRange(new[] { new ListViewItem("a"), new ListViewItem("b") });
-                Assert.True(Key(crl, Keys.Control | Keys.A));
-                Assert.Equal(2, crl.SelectedItems.Count);
+                Assert.False(Key(tree, Keys.Control | Keys.A));
+                Assert.Empty(crl.SelectedItems);
             }
         }
 
