@@ -41,7 +41,8 @@ namespace CyvoDor.Tests
         }
 
         // Job 6: the signer's and the TSA's certificate from the signature tree, each element of the path verified;
-        // an XAdES-A signature's certificate verified from the document's own certificates and CRLs.
+        // an XAdES-A signature's certificate verified from the document's own certificates and CRLs (the revoked signer
+        // Revoked whether the CA's CRL gives a reason code or none); a '#' in a name shown as it is.
         [Fact]
         public void CertificateDialogsShowPathAndStatus()
         {
@@ -52,12 +53,16 @@ namespace CyvoDor.Tests
                 Assert.Equal("Certyfikat kwalifikowanego UZC > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Test Znacznik Czasu Valid",
                     Dialog<CertificateDialog>(form, "buttonTSACertificate_Click", Chain));
             });
-            CRLCollection crls = new CRLCollection();
-            crls.Add(new CRL(pki.File("qca.crl")));
-            crls.Add(new CRL(pki.File("qroot.crl")));
-            CertificateDialog archive = new CertificateDialog(new X509Certificate2Collection(new[] { pki["qca"], pki["qroot"] }), crls, new Certificate(pki["revoked"]), DateTime.Now);
-            Private.Call(archive, "FormCertificate_Load", archive, EventArgs.Empty);
-            Assert.Equal("Certyfikat kwalifikowany > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Anna Odwolana Revoked", Chain(archive));
+            foreach (string qca in new[] { pki.File("qca.crl"), pki.CrlWithoutReason() })
+            {
+                CRLCollection crls = new CRLCollection();
+                crls.Add(new CRL(qca));
+                crls.Add(new CRL(pki.File("qroot.crl")));
+                CertificateDialog archive = new CertificateDialog(new X509Certificate2Collection(new[] { pki["qca"], pki["qroot"] }), crls, new Certificate(pki["revoked"]), DateTime.Now);
+                Private.Call(archive, "FormCertificate_Load", archive, EventArgs.Empty);
+                Assert.Equal("Certyfikat kwalifikowany > Test Kwalifikowany Root Valid > Test Kwalifikowany CA Valid > Anna Odwolana Revoked", Chain(archive));
+            }
+            Assert.Contains("Firma #1", new X500CertificateName(new X500DistinguishedName("CN=\"Firma #1\", O=Test")).Format(true));
         }
 
         // Job 7: the report of the chosen signature.

@@ -32,6 +32,21 @@ namespace CyvoDor.Tests
                     Assert.True(new CRL(File(ca + ".crl")).Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
         }
 
+        // A CRL of the qualified CA that lists the revoked signer with no reason code (an optional entry extension), in DER.
+        public string CrlWithoutReason()
+        {
+            string db = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            System.IO.File.WriteAllText(Path.Combine(db, "index.txt"), "");
+            System.IO.File.WriteAllText(Path.Combine(db, "crlnumber"), "01\n");
+            System.IO.File.WriteAllText(Path.Combine(db, "ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=" + db + "/index.txt\ncrlnumber=" + db
+                + "/crlnumber\ndefault_md=sha1\ndefault_crl_days=30\ncrl_extensions=x\n[x]\nauthorityKeyIdentifier=keyid:always\n");
+            string ca = "ca -config " + db + "/ca.cnf -cert " + File("qca.pem") + " -keyfile " + File("qca.key");
+            TestCertificates.Run("openssl", ca + " -revoke " + File("revoked.pem"));
+            TestCertificates.Run("openssl", ca + " -gencrl -out " + db + "/qca.crl.pem");
+            TestCertificates.Run("openssl", "crl -in " + db + "/qca.crl.pem -outform DER -out " + db + "/qca.crl");
+            return Path.Combine(db, "qca.crl");
+        }
+
         public X509Certificate2 this[string name]
         {
             get { return new X509Certificate2(Path.Combine(Dir, name + ".pem")); }

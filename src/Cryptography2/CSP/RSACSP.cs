@@ -1,9 +1,9 @@
 /*
  * Opens the RSA provider that holds a certificate's private key. It reads the certificate's
  * key-provider property from CryptoAPI in two calls, the first for the size and the second for the
- * data. It then copies the container name, provider name, provider type and key spec into
- * CspParameters and builds an RSACryptoServiceProvider from them. Any failure along the way yields
- * null instead of an exception.
+ * data. It then copies the container name, provider name, provider type and key spec, and the
+ * password when one is given, into CspParameters and builds an RSACryptoServiceProvider from them.
+ * Any failure along the way yields null instead of an exception.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -77,6 +77,9 @@ namespace Cryptography2.CSP
                 var cp = new CspParameters();
                 // Owner window for any prompt the provider shows while the key is opened.
                 cp.ParentWindowHandle = parentWindowHandle;
+                // A given password or PIN opens the key without a prompt; it takes the owner window's place.
+                if (password != null)
+                    cp.KeyPassword = password;
                 cp.KeyContainerName = keyProvInfo.pwszContainerName;
                 cp.ProviderName = keyProvInfo.pwszProvName;
                 cp.ProviderType = keyProvInfo.dwProvType;

@@ -598,6 +598,7 @@ namespace Cryptography2.Certificates
 			{
 				if(crlEntry.RevocationDate<=dateTime)
 				{
+					status=X509CertificateStatus.Revoked;
 					foreach(X509Extension xe in crlEntry.Extensions)
 					{
 						if(xe.Oid.Value=="2.5.29.21")
@@ -710,13 +711,13 @@ namespace Cryptography2.Certificates
 		{
 			X509Chain certificateChain=new X509Chain();   
 			X509Type certificateType=this.Type.Value;
-			X509CertificateStatus result=Verify(certificateChain,null,null,StoreName.CertificateAuthority,StoreLocation.CurrentUser,null,this.X509Certificate2,dateTime,certificateType);
+			X509CertificateStatus result=Verify(certificateChain,null,null,storeName,storeLocation,null,this.X509Certificate2,dateTime,certificateType);
 			if(result==X509CertificateStatus.Valid)
 			{
 				ArrayList status=new ArrayList();
 				for(int i=1;i<certificateChain.ChainElements.Count;i++)
 				{
-					X509CertificateStatus s=Verify(certificateChain,null,null,StoreName.CertificateAuthority,StoreLocation.CurrentUser,certificateChain.ChainElements[certificateChain.ChainElements.Count-1==i ? i : i+1].Certificate,certificateChain.ChainElements[i].Certificate,dateTime,certificateType);
+					X509CertificateStatus s=Verify(certificateChain,null,null,storeName,storeLocation,certificateChain.ChainElements[certificateChain.ChainElements.Count-1==i ? i : i+1].Certificate,certificateChain.ChainElements[i].Certificate,dateTime,certificateType);
 					switch(s)
 					{
 						case X509CertificateStatus.Valid:

@@ -631,8 +631,8 @@ namespace Cryptography2.Certificates
                 else
                 {
                     this.pictureBoxStatus.Image = CyvoDor.Properties.Resources.Certificate_not_verified;
-                    currentNode.ImageIndex = this.imageList.Images.Count - 1;
-                    currentNode.SelectedImageIndex = this.imageList.Images.Count - 1;
+                    currentNode.ImageIndex = this.imageList.Images.Count - 2;
+                    currentNode.SelectedImageIndex = this.imageList.Images.Count - 2;
                 }
 
                 if (parentNode != null)

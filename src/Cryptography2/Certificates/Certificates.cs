@@ -20,7 +20,7 @@ namespace Cryptography2.Certificates
 		{
 			string subjectDirectoryAttributes = string.Empty;
 
-			for(int i = 1; i < this.RawData.Length; i++)
+			for(int i = 2; i < this.RawData.Length; i++)
 			{
 				if(this.RawData[i] == 0x30)
 				{
@@ -125,7 +125,7 @@ namespace Cryptography2.Certificates
                         }
 					}
 
-					i += dataArray.Length;
+					i += dataArray.Length + 1;
 				}
 			}
 			return subjectDirectoryAttributes.Trim();

@@ -165,6 +165,7 @@ namespace Cryptography2.Certificates
                     Marshal.StructureToPtr(ChainEngineConfig, pChainEngineConfig, true);
 
                     retval = CertCreateCertificateChainEngine(pChainEngineConfig, ref hChainEngine);
+                    Marshal.FreeHGlobal(pChainEngineConfig);
 
                     if (retval)
                     {
@@ -187,7 +188,12 @@ namespace Cryptography2.Certificates
                     }
 
                     if (retval)
+                    {
                         chain = new X509Chain(hCertChainContext);
+                        // The managed chain holds its own duplicate of the context.
+                        CertFreeCertificateChain(hCertChainContext);
+                        hCertChainContext = IntPtr.Zero;
+                    }
                     CertFreeCertificateChainEngine(hChainEngine);
                 }
                 catch

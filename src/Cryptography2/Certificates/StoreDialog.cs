@@ -214,6 +214,7 @@ namespace Cryptography2.Certificates
             {
                 CertificateDialog cert = new CertificateDialog(new Certificate(x509));
                 cert.ShowDialog();
+                cert.Dispose();
             }
         }
 

@@ -64,7 +64,8 @@ namespace Cryptography2.Certificates
             {
                 displayName = string.Empty;//base data structure corrupt
             }
-            name = name.Replace(string.Format("#{0}", tmp), displayName.Trim());
+            if (tmp != string.Empty)
+                name = name.Replace(string.Format("#{0}", tmp), displayName.Trim());
             name = name.Replace("OID.2.5.4.16", "Adres");
             return name;
         }

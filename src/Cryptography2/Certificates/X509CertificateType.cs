@@ -129,7 +129,8 @@ namespace Cryptography2.Certificates
                 foreach (X509ChainStatus status in chain.ChainStatus)
                 {
                     if (status.Status == X509ChainStatusFlags.PartialChain ||
-                       status.Status == X509ChainStatusFlags.NotSignatureValid)
+                       status.Status == X509ChainStatusFlags.NotSignatureValid ||
+                       status.Status == X509ChainStatusFlags.UntrustedRoot)
                     {
                         chainIsBuild = false;
                         break;
