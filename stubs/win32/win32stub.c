@@ -400,7 +400,8 @@ BOOL CertAddCRLContextToStore(void *hCertStore, crl *pCrlContext, DWORD dwAddDis
 }
 
 /* The next CRL of the CA store after pPrevCrlContext (which it frees) issued by pvFindPara's certificate
- * (CRL_FIND_ISSUED_BY) or for CRL_FIND_ISSUED_FOR_PARA's subject certificate by its issuer certificate. */
+ * (CRL_FIND_ISSUED_BY) or for CRL_FIND_ISSUED_FOR_PARA's subject certificate by its issuer certificate; any
+ * CRL for CRL_FIND_ANY. */
 crl *CertFindCRLInStore(void *hCertStore, DWORD dwCertEncodingType, DWORD dwFindFlags, DWORD dwFindType, const void *pvFindPara, crl *pPrevCrlContext)
 {
 	char dir[PATH_MAX];

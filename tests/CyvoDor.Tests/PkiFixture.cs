@@ -35,14 +35,27 @@ namespace CyvoDor.Tests
         // A CRL of the qualified CA that lists the revoked signer with no reason code (an optional entry extension), in DER.
         public string CrlWithoutReason()
         {
+            return Crl("default_md=sha1\ndefault_crl_days=30\ncrl_extensions=x\n[x]\nauthorityKeyIdentifier=keyid:always\n", "01", true, "");
+        }
+
+        // A CRL of the qualified CA, number 10, run out in February 2026, signed with SHA-256 and without an authority key
+        // identifier, in DER.
+        public string ExpiredCrl()
+        {
+            return Crl("default_md=sha256\n", "0A", false, " -crl_lastupdate 20260101000000Z -crl_nextupdate 20260201000000Z");
+        }
+
+        private string Crl(string config, string number, bool revoke, string gencrl)
+        {
             string db = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             System.IO.File.WriteAllText(Path.Combine(db, "index.txt"), "");
-            System.IO.File.WriteAllText(Path.Combine(db, "crlnumber"), "01\n");
+            System.IO.File.WriteAllText(Path.Combine(db, "crlnumber"), number + "\n");
             System.IO.File.WriteAllText(Path.Combine(db, "ca.cnf"), "[ca]\ndefault_ca=c\n[c]\ndatabase=" + db + "/index.txt\ncrlnumber=" + db
-                + "/crlnumber\ndefault_md=sha1\ndefault_crl_days=30\ncrl_extensions=x\n[x]\nauthorityKeyIdentifier=keyid:always\n");
+                + "/crlnumber\n" + config);
             string ca = "ca -config " + db + "/ca.cnf -cert " + File("qca.pem") + " -keyfile " + File("qca.key");
-            TestCertificates.Run("openssl", ca + " -revoke " + File("revoked.pem"));
-            TestCertificates.Run("openssl", ca + " -gencrl -out " + db + "/qca.crl.pem");
+            if (revoke)
+                TestCertificates.Run("openssl", ca + " -revoke " + File("revoked.pem"));
+            TestCertificates.Run("openssl", ca + " -gencrl -out " + db + "/qca.crl.pem" + gencrl);
             TestCertificates.Run("openssl", "crl -in " + db + "/qca.crl.pem -outform DER -out " + db + "/qca.crl");
             return Path.Combine(db, "qca.crl");
         }

@@ -95,8 +95,9 @@ namespace CyvoDor.Tests
             }
         }
 
-        // Job 2: Incomplete while no CRL is installed, the revoked signer NotValid (Revoked) once it is, a document given as the
-        // argument verified from its own folder, a changed reference NotValid, an unsigned XML and a non-XML file refused.
+        // Job 2: Incomplete while no CRL is installed, the revoked signer NotValid (Revoked) once it is, Incomplete (CRL out of
+        // date) while the CA's CRL in the store is an expired SHA-256 one, a document given as the argument verified from its
+        // own folder, a changed reference NotValid, an unsigned XML and a non-XML file refused.
         [Fact]
         public void OpenedDocumentsVerify()
         {
@@ -110,6 +111,12 @@ namespace CyvoDor.Tests
                 pki.Crls(true);
                 Assert.Equal(DocumentStatus.NotValid, Verify(form, revoked));
                 Assert.Equal(X509CertificateStatus.Revoked, ((Info)Private.Get<TreeView>(form, "treeViewSigns").Nodes[0].Tag).x509Status);
+                CRL expired = new CRL(pki.ExpiredCrl());
+                Assert.Equal(10, expired.Number);
+                Assert.True(expired.Install(StoreName.CertificateAuthority, StoreLocation.CurrentUser));
+                Assert.Equal(DocumentStatus.Incomplete, Verify(form, signed));
+                Assert.Equal(X509CertificateStatus.CrlTimeNotValid, ((Info)Private.Get<TreeView>(form, "treeViewSigns").Nodes[0].Tag).x509Status);
+                pki.Crls(true);
 
                 Directory.SetCurrentDirectory(Path.GetTempPath());
                 using (FormMain opened = new FormMain(signed))

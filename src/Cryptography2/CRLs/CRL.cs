@@ -131,6 +131,12 @@ namespace Cryptography2.CRLs
 		[DllImport("Crypt32.dll", CharSet=CharSet.Auto, SetLastError=true)]	
 		private static extern IntPtr CertDuplicateCRLContext(IntPtr pCrlContext);
 
+		[DllImport("Crypt32.dll", SetLastError=true)]
+		private static extern bool CertCloseStore(IntPtr hCertStore, uint dwFlags);
+
+		[DllImport("Crypt32.dll", SetLastError=true)]
+		private static extern bool CryptMsgClose(IntPtr hCryptMsg);
+
 		private static uint CERT_QUERY_OBJECT_BLOB = 0x00000002;
 		private static uint CERT_QUERY_CONTENT_FLAG_CRL = 0x00000008;
 		private static uint CERT_QUERY_FORMAT_FLAG_BINARY = 0x00000002;
@@ -155,14 +161,19 @@ namespace Cryptography2.CRLs
                 IntPtr ptrBlob = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CRYPTOAPI_BLOB)));
 				Marshal.StructureToPtr(blob,ptrBlob,true);
 
-				if(!CryptQueryObject
+				bool queried=CryptQueryObject
 					(
 					CERT_QUERY_OBJECT_BLOB,ptrBlob,CERT_QUERY_CONTENT_FLAG_CRL,
 					CERT_QUERY_FORMAT_FLAG_BINARY, 0, ref encodingType,
 					ref contentType, ref msgType, ref store,
 					ref hMsg, ref crlw
-					)
-				) throw new System.InvalidOperationException();
+					);
+				// the context keeps its own copy of the CRL, and its store until the context is freed
+				Marshal.FreeHGlobal(ptrBlob);
+				Marshal.FreeHGlobal(blob.pbData);
+				if(store!=IntPtr.Zero) CertCloseStore(store,0);
+				if(hMsg!=IntPtr.Zero) CryptMsgClose(hMsg);
+				if(!queried) throw new System.InvalidOperationException();
 			}
 			catch
 			{
@@ -553,7 +564,7 @@ namespace Cryptography2.CRLs
 				{
 					if(ext.Oid.Value=="2.5.29.20")
 					{
-						idcrl=Convert.ToInt32(ext.Format(false));
+						idcrl=(int)ASNProcessor.IntegerDecode(ext.RawData);
 						break;
 					}
 				}
@@ -797,7 +808,8 @@ namespace Cryptography2.CRLs
 		{
 			uint dwCertEncodingType=0;
 			uint dwFindFlags=(uint)((findBy==X509CRLFindBy.Signature)?CRLFindFlags.TryToFindBySerial:CRLFindFlags.None);
-			uint dwFindType=(uint)(CRLFindTypes.CRL_FIND_ISSUED_FOR);
+			// no issuer certificate is given for an issued-for search: every CRL, kept below by the subject's issuer name
+			uint dwFindType=(uint)(CRLFindTypes.CRL_FIND_ANY);
 
 			CRLCollection matches = new CRLCollection();
 			try
@@ -826,7 +838,7 @@ namespace Cryptography2.CRLs
 			}
 			catch
 			{
-				matches=null;
+				matches=new CRLCollection();
 			}
 			return matches;
 		}

@@ -6,6 +6,10 @@ namespace Cryptography2.CRLs
     public enum CRLFindTypes : uint
     {
         /// <summary>
+        /// Every CRL; pvFindPara is not read.
+        /// </summary>
+        CRL_FIND_ANY = 0,
+        /// <summary>
         /// pvFindPara is the issuer's CERT_CONTEXT.
         /// </summary>
         CRL_FIND_ISSUED_BY = 1,

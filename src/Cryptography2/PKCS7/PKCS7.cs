@@ -120,7 +120,12 @@ namespace Cryptography2.PKCS7
 
                 Marshal.FreeCoTaskMem(memoryBlob);
                 Marshal.FreeCoTaskMem(memoryBlobArray);
+                Marshal.FreeCoTaskMem(messagePara);
+                Marshal.FreeCoTaskMem(cryptSignMessagePara.rgpMsgCert);
+                Marshal.FreeHGlobal(cryptSignMessagePara.HashAlgorithm.pszObjId);
 
+                // the second call gives the length it wrote
+                Array.Resize(ref encodedMessageBlob, cbSignedMessageBlob);
                 cms = new SignedCms();
                 cms.Decode(encodedMessageBlob);
 
