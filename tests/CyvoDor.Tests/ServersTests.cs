@@ -16,7 +16,8 @@ namespace CyvoDor.Tests
     {
         private static readonly string Standins = Environment.GetEnvironmentVariable("STANDINS_DIR");
 
-        // The signing time comes from tempus1, and from tempus2 while tempus1 does not answer.
+        // The signing time comes from tempus1, also by a name that resolves to IPv6 first (localhost: ::1, then tempus1's
+        // 127.0.0.1), and from tempus2 while tempus1 does not answer.
         [Fact]
         public void SigningTimeFromTempus1OrTempus2()
         {
@@ -25,6 +26,7 @@ namespace CyvoDor.Tests
             DateTime time = DateTime.MinValue;
             Assert.True(api.GetSigningTimeValue(servers, ref time));
             Assert.InRange(new TimeZoneConverter().ToUniversalTime(time), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+            Assert.True(api.GetSigningTimeValue(new ArrayList { "localhost" }, ref time));
             string tempus1 = File.ReadAllText(Path.Combine(Standins, "tempus1.pid")).Trim();
             TestCertificates.Run("kill", "-STOP " + tempus1);
             try

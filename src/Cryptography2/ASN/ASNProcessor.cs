@@ -26,9 +26,9 @@ namespace Cryptography2.ASN
             }
             else
             {
-                // Ilość bajtów podających wartość długości 
-                // (0x84 =>4)
-                length = (value & 0x07);
+                // Bajt 0x8N i N bajtów podających wartość długości 
+                // (0x84 =>5)
+                length = (value & 0x7F) + 1;
             }
             return length;
         }
@@ -133,6 +133,10 @@ namespace Cryptography2.ASN
                     stream.WriteByte((byte)(value >> i * 8));
                 }
             }
+            if (stream.Length == 2)
+            {
+                stream.WriteByte(0x00); // zero: one content byte
+            }
             byte[] result = new byte[stream.Length];
             stream.Position = 0;
             stream.Read(result, 0, result.Length);
@@ -145,6 +149,10 @@ namespace Cryptography2.ASN
         {
             Int64 result = 0;
             int offset = 1 + DataLengthBytesCount(data[1]);
+            if (offset < data.Length && data[offset] > 0x7F)
+            {
+                result = -1; // negative: the bytes come in over ones
+            }
             for (int i = offset; i < data.Length; i++)
             {
                 result = (result << 8) | data[i];
@@ -274,7 +282,7 @@ namespace Cryptography2.ASN
 
         public static byte[] OctetStringDecode(byte[] data)
         {
-            byte[] result = new byte[data.Length - 2];
+            byte[] result = new byte[data.Length - 1 - DataLengthBytesCount(data[1])];
             int offset = 1 + DataLengthBytesCount(data[1]);
             for (int i = offset; i < data.Length; i++)
             {

@@ -593,7 +593,7 @@ namespace Cryptography2.BigInteger
                 {
                     qhat = ~0;
                     qrem = nh + nm;
-                    skipCorrection = qrem + 2147483648L < nh2;
+                    skipCorrection = (int)(qrem + 2147483648L) < nh2;
                 }
                 else
                 {

@@ -272,7 +272,7 @@ namespace Cryptography2.NTP
 		/// </returns>
 		public double Precision()
 		{
-			return 1000 * Math.Pow(2,ntpMessage[3]);
+			return 1000 * Math.Pow(2,(sbyte)ntpMessage[3]);
 		}
 		
 		/// <summary>
@@ -438,8 +438,8 @@ namespace Cryptography2.NTP
 		public int RoundTripDelay()
 		{
 			return (int)
-				((DestinationTimestamp - OriginateTimestamp()) + 
-				(DestinationTimestamp - TransmitTimestamp())).TotalMilliseconds;
+				((DestinationTimestamp - OriginateTimestamp()) - 
+				(TransmitTimestamp() - ReceiveTimestamp())).TotalMilliseconds;
 		}
 
 		/// <summary>
@@ -451,7 +451,7 @@ namespace Cryptography2.NTP
 		public int LocalClockOffset()
 		{
 			return (int)(((
-				(ReceiveTimestamp() - OriginateTimestamp()) - 
+				(ReceiveTimestamp() - OriginateTimestamp()) + 
 				(TransmitTimestamp() - DestinationTimestamp)).TotalMilliseconds) / 2);
 		}
 		#endregion
@@ -555,7 +555,7 @@ namespace Cryptography2.NTP
                     SocketType.Dgram,
                     ProtocolType.Udp);
 
-                socket.Connect(hostIP.AddressList[0], udpPortNumber);
+                socket.Connect(Array.Find(hostIP.AddressList, a => a.AddressFamily == AddressFamily.InterNetwork), udpPortNumber);
 
 				// Próba wysłania i oczekiwania na ewentualną 
 				// odpowiedź w 5 sekundach
@@ -576,11 +576,15 @@ namespace Cryptography2.NTP
 				// Zwrócenie aktualnego znacznika czasowego 
 				// sesji w celu określenia interwału obsługi
 				destinationTimestamp = DateTime.Now; 
+
+				if(synchronizeLocalClock)
+					success = SetLocalTime(DateTime.Now.AddMilliseconds(LocalClockOffset()));
 			}
 			catch
 			{
 				success =false;
 			}
+			status = success;
 
 			// Zwraca status powodzenia synchronizcji
 			return success;

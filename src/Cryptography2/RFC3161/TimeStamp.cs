@@ -130,7 +130,10 @@ namespace Cryptography2.RFC3161
 			try
 			{
 				response.timeStampToken = data;
-				this.ParseTstInfo();
+				if(!this.ParseTstInfo())
+				{
+					response.timeStampToken = null;
+				}
 			}
 			catch
 			{
@@ -562,7 +565,8 @@ namespace Cryptography2.RFC3161
 
 						if(b == 0x80)			// optional, indexed from 0
 						{
-							response.tstInfo.accuracy.seconds = 0;
+							if(response.tstInfo.accuracy.seconds < 0)		// no seconds field
+								response.tstInfo.accuracy.seconds = 0;
 
 							nBase = ASNProcessor.DataLengthDecode(ms, ref nsize);			// get size of milliseconds header
 							newTstInfo = new byte[nBase + nsize + 1];
@@ -575,7 +579,8 @@ namespace Cryptography2.RFC3161
 
 						if(b == 0x81)
 						{
-							response.tstInfo.accuracy.seconds = 0;
+							if(response.tstInfo.accuracy.seconds < 0)		// no seconds field
+								response.tstInfo.accuracy.seconds = 0;
 
 							nBase = ASNProcessor.DataLengthDecode(ms, ref nsize);			// get size of microseconds header
 							newTstInfo = new byte[nBase + nsize + 1];
