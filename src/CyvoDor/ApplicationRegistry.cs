@@ -492,6 +492,7 @@ namespace CyvoDor
             {
                 key = Registry.CurrentUser.CreateSubKey(application);
             }
+            key.Close();
             key = Registry.CurrentUser.OpenSubKey(string.Format(@"{0}\{1}", application, signers));
             if (key == null)
             {
@@ -529,7 +530,7 @@ namespace CyvoDor
                 {
                     if (items.Count > 0)
                     {
-                        index = 1;
+                        index = 0;
                     }
                     else
                     {

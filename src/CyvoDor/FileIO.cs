@@ -41,6 +41,9 @@ namespace CyvoDor
 			uint uFlags);
 
 		// Deklaracje urlmon.DLL
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
+
 		[DllImport("urlmon.dll",EntryPoint="FindMimeFromData",CharSet=CharSet.Unicode)]
 		private static extern int FindMimeFromData(IntPtr pBC,
 			string pwzUrl,
@@ -104,8 +107,10 @@ namespace CyvoDor
 					SHGFI_LARGEICON | SHGFI_ICON |SHGFI_USEFILEATTRIBUTES);
 			}
 
-			// Zwróć znalezioną ikonę
-			return Icon.FromHandle (shfi.hIcon);
+			// Zwróć kopię znalezionej ikony, zwalniając uchwyt powłoki
+			Icon icon = (Icon)Icon.FromHandle (shfi.hIcon).Clone();
+			DestroyIcon(shfi.hIcon);
+			return icon;
 		}
 
 		/// <summary>

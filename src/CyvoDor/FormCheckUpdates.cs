@@ -154,11 +154,11 @@ namespace CyvoDor
                 int last = Convert.ToInt32(this.lastVersion.Replace(".", string.Empty).Trim());
                 if (ver > 999 && last > 999)
                 {
-                    if (ver < last)
+                    if (new Version(this.version.Trim()) < new Version(this.lastVersion.Trim()))
                     {
                         versionStatus = VersionStatus.Old;
                     }
-                    else if (ver > last)
+                    else if (new Version(this.version.Trim()) > new Version(this.lastVersion.Trim()))
                     {
                         versionStatus = VersionStatus.Error;
                     }

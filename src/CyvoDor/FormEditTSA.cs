@@ -322,6 +322,7 @@ namespace CyvoDor
 
          if ( storeDialog.ShowDialog ( ) == DialogResult.OK )
             this.authorizationCertificateFingerprint = storeDialog.Certificate.X509Certificate2.Thumbprint.ToString ( );
+         storeDialog.Dispose ( );
       }
 
       void checkBoxUseProxy_Click ( object sender, System.EventArgs e )

@@ -2113,6 +2113,7 @@ namespace CyvoDor
 				System.Drawing.Pen pen = new System.Drawing.Pen(System.Drawing.SystemColors.GrayText, 1);
 				pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 				e.Graphics.DrawLines(pen, points);
+				pen.Dispose();
 			
 				// ustawienie koloru czcionek
 				System.Drawing.Color backColor = e.Node.BackColor;
@@ -2144,6 +2145,7 @@ namespace CyvoDor
 					// Draw the background
 					System.Drawing.Brush backBrush = new System.Drawing.SolidBrush(backColor);
 					e.Graphics.FillRectangle(backBrush, e.Node.Bounds);
+					backBrush.Dispose();
 
 					if((e.State & TreeNodeStates.Focused) == TreeNodeStates.Focused)
 						ControlPaint.DrawFocusRectangle(e.Graphics, e.Node.Bounds, foreColor, System.Drawing.SystemColors.Highlight);
@@ -3112,7 +3114,7 @@ namespace CyvoDor
 						signatureInfo.countersignature = false;
 						foreach(Reference reference in signature.SignedInfo.References)
 						{
-							if(reference.Type.ToUpper() == "http://uri.etsi.org/01903#CountersignedSignature".ToUpper())
+							if(String.Compare(reference.Type, "http://uri.etsi.org/01903#CountersignedSignature", true) == 0)
 							{
 								signatureInfo.countersignature = true;
 								break;

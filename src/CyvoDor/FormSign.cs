@@ -224,7 +224,7 @@ namespace CyvoDor
                 if (this.status != SignProcessStatus.Valid)
                 {
                     MessageBox.Show(Signature.StatusFriendlyName(status, this.file), "Błąd podpisywania", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                    this.buttonCancel_Click(sender, e);
+                    this.Invoke(new EventHandler(this.buttonCancel_Click), new object[] { sender, e });
                 }
 
                 if (backgroundWorkerSign.CancellationPending)
@@ -237,7 +237,7 @@ namespace CyvoDor
             {
                 this.status = this.signerRSACryptoServiceProvider != null ? SignProcessStatus.SignFailt : SignProcessStatus.GetCspHandlerFailt;
                 MessageBox.Show(Signature.StatusFriendlyName(status, this.file), "Błąd podpisywania", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
-                this.buttonCancel_Click(sender, e);
+                this.Invoke(new EventHandler(this.buttonCancel_Click), new object[] { sender, e });
             }
         }
 

@@ -128,7 +128,7 @@ namespace CyvoDor
         /// </summary>
         public bool GetSigningTimeValue(ArrayList ntpServers, ref DateTime dateTime)
         {
-            bool synchro = true;
+            bool synchro = false;
 
 
             try

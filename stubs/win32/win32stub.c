@@ -1,5 +1,5 @@
 /*
- * Stand-in for the Windows DLLs crypt32.dll, kernel32.dll, shell32.dll and urlmon.dll, for CyvoDor under
+ * Stand-in for the Windows DLLs crypt32.dll, kernel32.dll, shell32.dll, user32.dll and urlmon.dll, for CyvoDor under
  * Mono: only the functions the program calls, with the struct layouts its DllImports marshal (natural C
  * layouts, so 64-bit and 32-bit alike). Mapped by <dllmap> in CyvoDor.exe.config; built with OpenSSL's
  * libcrypto (see CyvoDor.csproj).
@@ -652,6 +652,19 @@ void *SHGetFileInfo(const char *pszPath, DWORD dwFileAttributes, SHFILEINFO *psf
 	psfi->hIcon = bitmap;
 	psfi->iIcon = 0;
 	return bitmap ? (void *)1 : NULL;
+}
+
+/* ---- user32 ---- */
+/* Frees an HICON of SHGetFileInfo's (a libgdiplus bitmap). */
+BOOL DestroyIcon(void *hIcon)
+{
+	static int (*dispose)(void *);
+	if (!dispose) {
+		void *l = dlopen("libgdiplus.so.0", RTLD_NOW);
+		if (!l || !(dispose = dlsym(l, "GdipDisposeImage")))
+			return 0;
+	}
+	return hIcon && !dispose(hIcon);
 }
 
 /* ---- urlmon ---- */

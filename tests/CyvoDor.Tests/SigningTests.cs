@@ -97,7 +97,7 @@ namespace CyvoDor.Tests
 
         // Job 2: Incomplete while no CRL is installed, the revoked signer NotValid (Revoked) once it is, Incomplete (CRL out of
         // date) while the CA's CRL in the store is an expired SHA-256 one, a document given as the argument verified from its
-        // own folder, a changed reference NotValid, an unsigned XML and a non-XML file refused.
+        // own folder, a changed reference NotValid (also without its Type), an unsigned XML and a non-XML file refused.
         [Fact]
         public void OpenedDocumentsVerify()
         {
@@ -122,6 +122,8 @@ namespace CyvoDor.Tests
                 using (FormMain opened = new FormMain(signed))
                     Assert.Equal(DocumentStatus.Valid, Private.Get<DocumentStatus>(opened, "documentStatus"));
                 File.AppendAllText(References(signed)[0].ToString(), "!");
+                Assert.Equal(DocumentStatus.NotValid, Verify(form, signed));
+                File.WriteAllText(signed, File.ReadAllText(signed).Replace(" Type=\"text/plain\"", ""));
                 Assert.Equal(DocumentStatus.NotValid, Verify(form, signed));
 
                 File.WriteAllText(signed, "<Envelope><a/></Envelope>");
