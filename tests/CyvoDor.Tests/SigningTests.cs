@@ -97,7 +97,8 @@ namespace CyvoDor.Tests
 
         // Job 2: Incomplete while no CRL is installed, the revoked signer NotValid (Revoked) once it is, Incomplete (CRL out of
         // date) while the CA's CRL in the store is an expired SHA-256 one, a document given as the argument verified from its
-        // own folder, a changed reference NotValid (also without its Type), an unsigned XML and a non-XML file refused.
+        // own folder, a changed reference NotValid (also without its Type; a signing time with a fraction of a second still
+        // read), an unsigned XML and a non-XML file refused.
         [Fact]
         public void OpenedDocumentsVerify()
         {
@@ -125,6 +126,10 @@ namespace CyvoDor.Tests
                 Assert.Equal(DocumentStatus.NotValid, Verify(form, signed));
                 File.WriteAllText(signed, File.ReadAllText(signed).Replace(" Type=\"text/plain\"", ""));
                 Assert.Equal(DocumentStatus.NotValid, Verify(form, signed));
+                string xml = File.ReadAllText(signed);
+                File.WriteAllText(signed, xml.Insert(xml.IndexOf("SigningTime>") + "SigningTime>".Length + 19, ".5"));
+                Assert.Equal(DocumentStatus.NotValid, Verify(form, signed));
+                Assert.Equal(SignatureAttributesStatus.Valid, ((Info)Private.Get<TreeView>(form, "treeViewSigns").Nodes[0].Tag).signingTimeStatus);
 
                 File.WriteAllText(signed, "<Envelope><a/></Envelope>");
                 File.WriteAllBytes(revoked, new byte[] { 0, 1, 2 });

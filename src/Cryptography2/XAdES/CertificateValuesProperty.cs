@@ -83,6 +83,7 @@ namespace Cryptography2.XAdES
 		public CertificateValuesProperty()
 		{
             this.prefix = string.Empty;
+            this.id = string.Empty;
 			this.certificates = new ArrayList();
 		}
 

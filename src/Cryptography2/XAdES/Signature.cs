@@ -15,6 +15,7 @@ namespace Cryptography2.XAdES
                 case SignatureStatus.Incomplete:
                     statusStr = "Niekompletnie zweryfikowany"; break;
                 case SignatureStatus.NotValid:
+                case SignatureStatus.BadFormat:
                 case SignatureStatus.ReferenceFileNotFound:
                 case SignatureStatus.ArchiveNotValid:
                     statusStr = "Negatywnie zweryfikowany"; break;

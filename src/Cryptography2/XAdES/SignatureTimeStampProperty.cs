@@ -230,7 +230,7 @@ namespace Cryptography2.XAdES
 
 			if (element != null)
 			{
-				XmlDocument document = new XmlDocument();
+				XmlDocument document = this.element.OwnerDocument;
 
 				XmlElement xmlElement = document.CreateElement(this.prefix, "EncapsulatedTimeStamp", "http://uri.etsi.org/01903/v1.3.2#");
 
@@ -289,12 +289,14 @@ namespace Cryptography2.XAdES
 				byte[] messageHash = SignatureValueHash(signature, transform, canonizeCarriageReturn);
 				foreach (EncapsulatedTimeStamp timeStamp in this.EncapsulatedTimeStamps)
 				{
-					//check time stamp
-					for (int i = 0; i < messageHash.Length; i++)
+					//check time stamp: a token that verified, its imprint as long as the hash and equal to it
+					verify = timeStamp.Value.Response.timeStampToken != null && timeStamp.Value.Response.tstInfo.messageImprint.hashedMessage.Length == messageHash.Length;
+					for (int i = 0; verify && i < messageHash.Length; i++)
 					{
 						verify = messageHash[i] == timeStamp.Value.Response.tstInfo.messageImprint.hashedMessage[i];
 						if (!verify) break;
 					}
+					if (!verify) break;
 				}
 			}
 			catch

@@ -174,7 +174,7 @@ namespace Cryptography2.XAdES
 			
 			if(this.element != null)
 			{
-				XmlDocument propertyDocument = new XmlDocument();
+				XmlDocument propertyDocument = this.element.OwnerDocument;
 				XmlElement cert = propertyDocument.CreateElement(this.prefix, "Cert", "http://uri.etsi.org/01903/v1.3.2#");
 				
 				if(!certID.Uri.Equals(string.Empty))

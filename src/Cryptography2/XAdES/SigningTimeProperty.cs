@@ -94,6 +94,8 @@ namespace Cryptography2.XAdES
 			int hour    = Convert.ToInt32(date.Substring(11, 2));
 			int minutes = Convert.ToInt32(date.Substring(14, 2));
 			int seconds = Convert.ToInt32(date.Substring(17, 2));
+			int zone    = date.IndexOfAny(new char[] { 'Z', '+', '-' }, 19);		// past a fraction of a second
+			date        = date.Substring(0, 19) + (zone < 0 ? string.Empty : date.Substring(zone));
 			if(date.Length > 20)
 			{
 				int sign    = Convert.ToInt32(date.Substring(19, 3)) < 0 ? -1 : 1;
