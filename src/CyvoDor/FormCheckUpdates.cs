@@ -154,11 +154,12 @@ namespace CyvoDor
                 int last = Convert.ToInt32(this.lastVersion.Replace(".", string.Empty).Trim());
                 if (ver > 999 && last > 999)
                 {
-                    if (new Version(this.version.Trim()) < new Version(this.lastVersion.Trim()))
+                    int order = new Version(this.version.Trim()).CompareTo(new Version(this.lastVersion.Trim()));
+                    if (order < 0)
                     {
                         versionStatus = VersionStatus.Old;
                     }
-                    else if (new Version(this.version.Trim()) > new Version(this.lastVersion.Trim()))
+                    else if (order > 0)
                     {
                         versionStatus = VersionStatus.Error;
                     }

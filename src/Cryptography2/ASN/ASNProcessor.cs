@@ -282,8 +282,8 @@ namespace Cryptography2.ASN
 
         public static byte[] OctetStringDecode(byte[] data)
         {
-            byte[] result = new byte[data.Length - 1 - DataLengthBytesCount(data[1])];
             int offset = 1 + DataLengthBytesCount(data[1]);
+            byte[] result = new byte[data.Length - offset];
             for (int i = offset; i < data.Length; i++)
             {
                 result[i - offset] = data[i];
