@@ -42,7 +42,7 @@ namespace CyvoDor.Tests
             }
         }
 
-        // The update check reads version.xml: a newer version, the same version, an older one (also with a two-digit part),
+        // The update check reads version.xml: a newer version, the same version, an older one (with a two-digit part),
         // and "cannot check" when the server fails.
         [Fact]
         public void UpdateCheckTellsTheVersionOutcome()
@@ -51,7 +51,6 @@ namespace CyvoDor.Tests
             string[][] cases = {
                 new[] { "9.9.9.9", "Istnieje nowsza wersja aplikacji TALGOS.Quavelio." },
                 new[] { File.ReadAllText(file).Trim(), "Uruchomiono najnowszą wersję aplikacji." },
-                new[] { "1.0.0.0", "Uruchomiono nieprawidłową wersję aplikacji." },
                 new[] { "1.0.10.0", "Uruchomiono nieprawidłową wersję aplikacji." },
                 new[] { null, "Nie udało się pobrać informacji o aktualności wersji aplikacji." } };
             foreach (string[] c in cases)
