@@ -121,12 +121,8 @@ namespace Cryptography2.CRLs
             serialNumber = serialNumber.ToLower().Trim();
 
             // Revocation date
-            System.Runtime.InteropServices.ComTypes.FILETIME fileTime;
-            fileTime = new System.Runtime.InteropServices.ComTypes.FILETIME();
-            fileTime.dwHighDateTime = (int)crl.RevocationDate.dwHighDateTime;
-            fileTime.dwLowDateTime = (int)crl.RevocationDate.dwLowDateTime;
             // The low word is cast to uint so its top bit is not sign-extended into the high word.
-            long hFT = (((long)fileTime.dwHighDateTime) << 32) + (uint)fileTime.dwLowDateTime;
+            long hFT = (((long)crl.RevocationDate.dwHighDateTime) << 32) + (uint)crl.RevocationDate.dwLowDateTime;
             // FromFileTimeUtc reads the value as 100-nanosecond intervals since 1601 UTC and
             // returns a DateTime of kind Utc.
             revocationDate = DateTime.FromFileTimeUtc(hFT);

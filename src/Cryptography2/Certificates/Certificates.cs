@@ -358,7 +358,7 @@ namespace Cryptography2.Certificates
 						memoryStream.Position = memoryStream.Position - lengthOfDataLength - 1;
 						memoryStream.Read(dataFromInterior, 0, dataFromInterior.Length);
 						numberRight = (int)Cryptography2.ASN.ASNProcessor.IntegerDecode(dataFromInterior);
-						transactionInt = (int)((double)numberLeft * Math.Pow(10, (double)numberRight));
+						transactionInt = (int)(numberLeft * Math.Pow(10, numberRight));
 						transactionLimit = string.Format("Limit transakcji={0}{1}", transactionInt, transactionLimit);
 						if(memoryStream.Position < memoryStream.Length)
 							dataType = (byte)memoryStream.ReadByte();

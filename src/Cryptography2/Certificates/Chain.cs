@@ -107,10 +107,10 @@ namespace Cryptography2.Certificates
             IntPtr hStore = IntPtr.Zero;
 
             IntPtr openStore = new IntPtr(2/*CERT_STORE_PROV_MEMORY*/);
-            uint encodingType = (uint)1/*X509_ASN_ENCODING*/;
-            uint encodingType2 = (uint)(1/*X509_ASN_ENCODING*/ | 65536/*PKCS_7_ASN_ENCODING*/);
-            uint openStoreFlags = (uint)(8192/*CERT_STORE_DEFER_CLOSE_UNTIL_LAST_FREE_FLAG*/ | 512/*CERT_STORE_CREATE_NEW_FLAG*/);
-            uint addDisposition = (uint)4/*CERT_STORE_ADD_REPLACE_EXISTING_INHERIT_PROPERTIES*/;
+            uint encodingType = 1/*X509_ASN_ENCODING*/;
+            uint encodingType2 = 1/*X509_ASN_ENCODING*/ | 65536/*PKCS_7_ASN_ENCODING*/;
+            uint openStoreFlags = 8192/*CERT_STORE_DEFER_CLOSE_UNTIL_LAST_FREE_FLAG*/ | 512/*CERT_STORE_CREATE_NEW_FLAG*/;
+            uint addDisposition = 4/*CERT_STORE_ADD_REPLACE_EXISTING_INHERIT_PROPERTIES*/;
 
             try
             {
@@ -157,9 +157,9 @@ namespace Cryptography2.Certificates
                     ChainEngineConfig.cAdditionalStore = 0;
                     ChainEngineConfig.rghAdditionalStore = IntPtr.Zero;
                     ChainEngineConfig.dwFlags = (uint)Flags.CERT_CHAIN_CACHE_END_CERT;
-                    ChainEngineConfig.dwUrlRetrievalTimeout = (uint)0;
-                    ChainEngineConfig.MaximumCachedCertificates = (uint)0;
-                    ChainEngineConfig.CycleDetectionModulus = (uint)0;
+                    ChainEngineConfig.dwUrlRetrievalTimeout = 0;
+                    ChainEngineConfig.MaximumCachedCertificates = 0;
+                    ChainEngineConfig.CycleDetectionModulus = 0;
 
                     pChainEngineConfig = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CERT_CHAIN_ENGINE_CONFIG)));
                     Marshal.StructureToPtr(ChainEngineConfig, pChainEngineConfig, true);

@@ -109,7 +109,7 @@ namespace Cryptography2.Certificates
 
                 // Qualified, QualifiedCA and QualifiedTSA go to Groups[0], the first group added
                 // in the designer; every other type goes to Groups[1].
-                switch ((X509Type)cert.Type.Value)
+                switch (cert.Type.Value)
                 {
                     case X509Type.Qualified:
                     case X509Type.QualifiedCA:
