@@ -144,10 +144,10 @@ namespace Cryptography2.CRLs
 		
 		unsafe private IntPtr HandleFromBlob(byte[] rawData)
 		{
-			IntPtr crlw = IntPtr.Zero;
+			IntPtr pCrlContext = IntPtr.Zero;
 			try
 			{
-				uint msgType =0;
+				uint formatType =0;
 				uint contentType=0;
 				uint encodingType=0;
 				IntPtr store = IntPtr.Zero;
@@ -165,8 +165,8 @@ namespace Cryptography2.CRLs
 					(
 					CERT_QUERY_OBJECT_BLOB,ptrBlob,CERT_QUERY_CONTENT_FLAG_CRL,
 					CERT_QUERY_FORMAT_FLAG_BINARY, 0, ref encodingType,
-					ref contentType, ref msgType, ref store,
-					ref hMsg, ref crlw
+					ref contentType, ref formatType, ref store,
+					ref hMsg, ref pCrlContext
 					);
 				// the context keeps its own copy of the CRL, and its store until the context is freed
 				Marshal.FreeHGlobal(ptrBlob);
@@ -177,9 +177,9 @@ namespace Cryptography2.CRLs
 			}
 			catch
 			{
-				crlw = IntPtr.Zero;
+				pCrlContext = IntPtr.Zero;
 			}
-			return crlw;
+			return pCrlContext;
 		}
 
 		#region Internal Methods
@@ -359,13 +359,13 @@ namespace Cryptography2.CRLs
 		public CRL(string fileName)
 		{
 			FileStream fs=null;
-			byte[] certData=null;
+			byte[] crlData=null;
 			
 			try
 			{
 				fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
-				certData = new byte[fs.Length];
-				fs.Read(certData, 0, certData.Length);
+				crlData = new byte[fs.Length];
+				fs.Read(crlData, 0, crlData.Length);
 				fs.Close(); 
 			}
 			catch 
@@ -374,10 +374,10 @@ namespace Cryptography2.CRLs
 				{
 					fs.Close();
 				}
-				certData=null;
+				crlData=null;
 			}				
 
-			this.ptrCrlContext=HandleFromBlob(certData);
+			this.ptrCrlContext=HandleFromBlob(crlData);
 			if(ptrCrlContext == IntPtr.Zero)
 			{
 				throw new System.InvalidOperationException();
@@ -893,25 +893,25 @@ namespace Cryptography2.CRLs
             CRLCollection matches = new CRLCollection();
             try
             {
-                IntPtr pPrevCertContext = IntPtr.Zero;
-                IntPtr pCert = CertFindCRLInStore(store.StoreHandle, //hCertStore
+                IntPtr pPrevCrlContext = IntPtr.Zero;
+                IntPtr pCrl = CertFindCRLInStore(store.StoreHandle, //hCertStore
                                                     dwCertEncodingType,
                                                     dwFindFlags, //dwFindFlags
                                                     dwFindType, //dwFindType
                                                     issuer.Handle, //pvFindPara
-                                                    pPrevCertContext
+                                                    pPrevCrlContext
                                                     );
-                while (pCert != IntPtr.Zero)
+                while (pCrl != IntPtr.Zero)
                 {
-                    CRL x509Crl = new CRL(CertDuplicateCRLContext(pCert));
+                    CRL x509Crl = new CRL(CertDuplicateCRLContext(pCrl));
                     matches.Add(x509Crl);
-                    pPrevCertContext = pCert;
-                    pCert = CertFindCRLInStore(store.StoreHandle, //hCertStore
+                    pPrevCrlContext = pCrl;
+                    pCrl = CertFindCRLInStore(store.StoreHandle, //hCertStore
                                                 dwCertEncodingType,
                                                 dwFindFlags, //dwFindFlags
                                                 dwFindType, //dwFindType
                                                 issuer.Handle, //pvFindPara
-                                                pPrevCertContext
+                                                pPrevCrlContext
                                                 );
                 }
             }
@@ -966,22 +966,22 @@ namespace Cryptography2.CRLs
 			CRLCollection matches = new CRLCollection();
 			try
 			{
-				foreach(CRL cert in store)
+				foreach(CRL crl in store)
 				{
 					if(findBy==X509CRLFindBy.Signature)
 					{
-						if(cert.IssuedBy(issuer))
+						if(crl.IssuedBy(issuer))
 						{
-							matches.Add(cert);
+							matches.Add(crl);
 						}
 					}
 					else
 					{
-						if(CrlIssuerCertificateNameEquals(cert,issuer.SubjectName))
+						if(CrlIssuerCertificateNameEquals(crl,issuer.SubjectName))
 						{
-							if(!cert.IssuedBy(issuer))
+							if(!crl.IssuedBy(issuer))
 							{
-								matches.Add(cert);
+								matches.Add(crl);
 							}
 						}
 					}

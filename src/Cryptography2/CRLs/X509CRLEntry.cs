@@ -104,33 +104,33 @@ namespace Cryptography2.CRLs
         /// <param name="crlEntry">Struktura CRL_ENTRY pobrana z CRL</param>
         public X509CRLEntry(IntPtr crlEntry)
         {
-            Type ext = typeof(CRL.CRL_ENTRY);
-            CRL.CRL_ENTRY crl = (CRL.CRL_ENTRY)Marshal.PtrToStructure(crlEntry, ext);
+            Type entryType = typeof(CRL.CRL_ENTRY);
+            CRL.CRL_ENTRY entry = (CRL.CRL_ENTRY)Marshal.PtrToStructure(crlEntry, entryType);
 
             // Serial number
-            byte[] bEsc = new byte[crl.SerialNumber.cbData];
+            byte[] serialBytes = new byte[entry.SerialNumber.cbData];
 
-            Marshal.Copy(crl.SerialNumber.pbData, bEsc, 0, bEsc.Length);
+            Marshal.Copy(entry.SerialNumber.pbData, serialBytes, 0, serialBytes.Length);
 
             // CryptoAPI stores integer blobs least significant byte first, so the bytes are read
             // backwards; for example, bytes 34 12 become "12 34".
-            for (int i = bEsc.Length - 1; i >= 0; i--)
-                serialNumber += String.Format("{0:x2} ", bEsc[i]);
+            for (int i = serialBytes.Length - 1; i >= 0; i--)
+                serialNumber += String.Format("{0:x2} ", serialBytes[i]);
 
             // Trim drops the space after the last pair; an empty serial gives an empty string.
             serialNumber = serialNumber.ToLower().Trim();
 
             // Revocation date
             // The low word is cast to uint so its top bit is not sign-extended into the high word.
-            long hFT = (((long)crl.RevocationDate.dwHighDateTime) << 32) + (uint)crl.RevocationDate.dwLowDateTime;
+            long hFT = (((long)entry.RevocationDate.dwHighDateTime) << 32) + (uint)entry.RevocationDate.dwLowDateTime;
             // FromFileTimeUtc reads the value as 100-nanosecond intervals since 1601 UTC and
             // returns a DateTime of kind Utc.
             revocationDate = DateTime.FromFileTimeUtc(hFT);
 
             // Extensions
-            cExtension = crl.cExtension;
+            cExtension = entry.cExtension;
             // Only the pointer is kept; Extensions reads the native array later.
-            rgExtension = crl.rgExtension;
+            rgExtension = entry.rgExtension;
         }
 
         #endregion
