@@ -85,32 +85,32 @@ namespace Cryptography2.Certificates
                                         154, 212, 180, 122, 84, 109, 253, 247, 164 };
             byte[] KeyId2 = new byte[]{ 4, 20, 89, 52, 12, 251, 125, 231, 69, 1, 111, 201, 112,
                                         150, 194, 78, 6, 248, 15, 129, 67, 246 };
-            ArrayList GK = new ArrayList();
-            GK.Add(KeyId1);
-            GK.Add(KeyId2);
+            ArrayList qualifiedRootKeyIds = new ArrayList();
+            qualifiedRootKeyIds.Add(KeyId1);
+            qualifiedRootKeyIds.Add(KeyId2);
             bool chainIsBuild = true;
             X509Type type = X509Type.NotQualified;
-            bool GK_TC = false;
+            bool qualifiedRoot = false;
             IntPtr hCertContext = CertCreateCertificateContext(1, x509.RawData, x509.RawData.Length);
             CERT_CONTEXT pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(hCertContext, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
             CERT_INFO pCertInfo = (CERT_INFO)Marshal.PtrToStructure(pCertContext.pCertInfo, typeof(Cryptography2.Certificates.X509CertificateType.CERT_INFO));
-            IntPtr baseConstraints = CertFindExtension("2.5.29.19", pCertInfo.cExtension, pCertInfo.rgExtension);
-            if (baseConstraints != System.IntPtr.Zero)
+            IntPtr pExtension = CertFindExtension("2.5.29.19", pCertInfo.cExtension, pCertInfo.rgExtension);
+            if (pExtension != System.IntPtr.Zero)
             {
                 System.Type t = typeof(Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION);
-                Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(baseConstraints, t);
+                Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(pExtension, t);
                 Byte[] raw = new byte[pCertExtension.Value.cbData];
                 Marshal.Copy(pCertExtension.Value.pbData, raw, 0, pCertExtension.Value.cbData);
                 X509BasicConstraintsExtension extension = new X509BasicConstraintsExtension(new AsnEncodedData(raw), pCertExtension.fCritical);
                 if (extension.CertificateAuthority)
                     type = X509Type.NotQualifiedCA;
             }
-            baseConstraints = System.IntPtr.Zero;
-            baseConstraints = CertFindExtension("2.5.29.37", pCertInfo.cExtension, pCertInfo.rgExtension);
-            if (baseConstraints != System.IntPtr.Zero)
+            pExtension = System.IntPtr.Zero;
+            pExtension = CertFindExtension("2.5.29.37", pCertInfo.cExtension, pCertInfo.rgExtension);
+            if (pExtension != System.IntPtr.Zero)
             {
                 System.Type t = typeof(Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION);
-                Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(baseConstraints, t);
+                Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(pExtension, t);
                 Byte[] raw = new byte[pCertExtension.Value.cbData];
                 Marshal.Copy(pCertExtension.Value.pbData, raw, 0, pCertExtension.Value.cbData);
                 X509EnhancedKeyUsageExtension extension = new X509EnhancedKeyUsageExtension(new AsnEncodedData(raw), pCertExtension.fCritical);
@@ -142,31 +142,31 @@ namespace Cryptography2.Certificates
                 hCertContext = CertCreateCertificateContext(1, chain.ChainElements[chain.ChainElements.Count - 1].Certificate.RawData, chain.ChainElements[chain.ChainElements.Count - 1].Certificate.RawData.Length);
                 pCertContext = (CERT_CONTEXT)Marshal.PtrToStructure(hCertContext, typeof(Cryptography2.Certificates.X509CertificateType.CERT_CONTEXT));
                 pCertInfo = (CERT_INFO)Marshal.PtrToStructure(pCertContext.pCertInfo, typeof(Cryptography2.Certificates.X509CertificateType.CERT_INFO));
-                baseConstraints = System.IntPtr.Zero;
-                baseConstraints = CertFindExtension("2.5.29.14", pCertInfo.cExtension, pCertInfo.rgExtension);
-                if (baseConstraints != System.IntPtr.Zero)
+                pExtension = System.IntPtr.Zero;
+                pExtension = CertFindExtension("2.5.29.14", pCertInfo.cExtension, pCertInfo.rgExtension);
+                if (pExtension != System.IntPtr.Zero)
                 {
                     System.Type t = typeof(Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION);
-                    Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(baseConstraints, t);
+                    Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION pCertExtension = (Cryptography2.Certificates.X509CertificateType.CERT_EXTENSION)Marshal.PtrToStructure(pExtension, t);
                     Byte[] raw = new byte[pCertExtension.Value.cbData];
                     Marshal.Copy(pCertExtension.Value.pbData, raw, 0, pCertExtension.Value.cbData);
                     X509SubjectKeyIdentifierExtension extension = new X509SubjectKeyIdentifierExtension(new AsnEncodedData(raw), pCertExtension.fCritical);
-                    GK_TC = true;
-                    for (int i = 0; i < GK.Count; i++)
+                    qualifiedRoot = true;
+                    for (int i = 0; i < qualifiedRootKeyIds.Count; i++)
                     {
-                        for (int j = 0; j < ((byte[])GK[i]).Length; j++)
+                        for (int j = 0; j < ((byte[])qualifiedRootKeyIds[i]).Length; j++)
                         {
-                            GK_TC = ((byte[])GK[i])[j] == extension.RawData[j];
-                            if (GK_TC == false)
+                            qualifiedRoot = ((byte[])qualifiedRootKeyIds[i])[j] == extension.RawData[j];
+                            if (qualifiedRoot == false)
                                 break;
                         }
-                        if (GK_TC == true)
+                        if (qualifiedRoot == true)
                             break;
                     }
                 }
                 CertFreeCertificateContext(hCertContext);
             }
-            if (GK_TC == true)
+            if (qualifiedRoot == true)
                 type = type - 1;
             return type;
         }
