@@ -243,15 +243,15 @@ namespace Cryptography2.Certificates
 
 		private string IssuerDeclaration(bool multiLine)
 		{
-			string Transaction = "0.4.0.1862.1.1";
+			string QcCompliance = "0.4.0.1862.1.1";
 			string Status = "1.2.616.1.101.3.1.1.2";
 			string Limit = "0.4.0.1862.1.2";
 			string qualifyedEntityCertificate = string.Empty;
 			string entityStatusCertificate = string.Empty;
 			string transactionLimit = string.Empty;
 			string issuerDeclaration = string.Empty;
-			int numberLeft = 0;
-			int numberRight = 0;
+			int amount = 0;
+			int exponent = 0;
 			int transactionInt = 0;
 			MemoryStream memoryStream = new MemoryStream();
 			byte dataType = 0;
@@ -296,7 +296,7 @@ namespace Cryptography2.Certificates
 						oidValueFromMemory = Cryptography2.ASN.ASNProcessor.OidDecode(dataFromInterior);
 						dataType = (byte)memoryStream.ReadByte();
 					}
-					if(oidValueFromMemory == Transaction)
+					if(oidValueFromMemory == QcCompliance)
 					{						
 						qualifyedEntityCertificate = "Oświadczenie wydawcy=Certyfikat kwalifikowany wydany przez kwalifikowany podmiot";
 						if(memoryStream.Position < memoryStream.Length)
@@ -351,14 +351,14 @@ namespace Cryptography2.Certificates
 						dataFromInterior = new byte[dataLength + lengthOfDataLength + 1];					
 						memoryStream.Position = memoryStream.Position - lengthOfDataLength - 1;
 						memoryStream.Read(dataFromInterior, 0, dataFromInterior.Length);
-						numberLeft = (int)Cryptography2.ASN.ASNProcessor.IntegerDecode(dataFromInterior);						
+						amount = (int)Cryptography2.ASN.ASNProcessor.IntegerDecode(dataFromInterior);						
 						dataType = (byte)memoryStream.ReadByte();
 						dataLength = Cryptography2.ASN.ASNProcessor.DataLengthDecode(memoryStream, ref lengthOfDataLength);
 						dataFromInterior = new byte[dataLength + lengthOfDataLength + 1];					
 						memoryStream.Position = memoryStream.Position - lengthOfDataLength - 1;
 						memoryStream.Read(dataFromInterior, 0, dataFromInterior.Length);
-						numberRight = (int)Cryptography2.ASN.ASNProcessor.IntegerDecode(dataFromInterior);
-						transactionInt = (int)(numberLeft * Math.Pow(10, numberRight));
+						exponent = (int)Cryptography2.ASN.ASNProcessor.IntegerDecode(dataFromInterior);
+						transactionInt = (int)(amount * Math.Pow(10, exponent));
 						transactionLimit = string.Format("Limit transakcji={0}{1}", transactionInt, transactionLimit);
 						if(memoryStream.Position < memoryStream.Length)
 							dataType = (byte)memoryStream.ReadByte();
@@ -384,11 +384,11 @@ namespace Cryptography2.Certificates
 		{
 			string hexaDecimalValues = string.Empty;
 			string asciiValues = string.Empty;
-			string byteMedium = string.Empty;
+			string hexBytes = string.Empty;
 
 			for(int i = 0; i < this.RawData.Length; i++)
 			{
-				byteMedium = string.Format("{0} {1:x2}", byteMedium, this.RawData[i]);
+				hexBytes = string.Format("{0} {1:x2}", hexBytes, this.RawData[i]);
 				if(this.RawData[i] > 0x1f && this.RawData[i] < 0x7d)
 					asciiValues = string.Format("{0} {1}", asciiValues, (char)this.RawData[i]);
 				else
@@ -396,9 +396,9 @@ namespace Cryptography2.Certificates
 
 				if((i + 9) % 8 == 0)
 				{
-					hexaDecimalValues = string.Format("{0}{1}  {2}{3}", hexaDecimalValues, byteMedium.Trim(),
+					hexaDecimalValues = string.Format("{0}{1}  {2}{3}", hexaDecimalValues, hexBytes.Trim(),
 						asciiValues.Trim(), multiLine ? "\r\n" : string.Empty);
-					byteMedium = string.Empty;
+					hexBytes = string.Empty;
 					asciiValues = string.Empty;
 				}
 				else if(i == this.RawData.Length - 1)
@@ -407,7 +407,7 @@ namespace Cryptography2.Certificates
 					for(int n = 0; n < 8 - (i + 9) % 8; n++)
 						blankSpace = string.Format("{0}{1}", blankSpace, "   ");
 					hexaDecimalValues = string.Format("{0}{1}{2}  {3}", hexaDecimalValues, 
-						byteMedium.Trim(), blankSpace, asciiValues.Trim());
+						hexBytes.Trim(), blankSpace, asciiValues.Trim());
 				}
 			}
 			return hexaDecimalValues;
@@ -425,37 +425,37 @@ namespace Cryptography2.Certificates
 		/// <returns>A human readable form of the extension.</returns>
 		public override string Format(bool multiLine)
 		{
-			string issuedTo = string.Empty;
+			string formatted = string.Empty;
 			if(base.Oid.Value == "2.5.29.9") // SubjectDirectoryAttributes
-				issuedTo = SubjectDirectoryAttributes(multiLine);
+				formatted = SubjectDirectoryAttributes(multiLine);
 			else if(base.Oid.Value == "2.5.29.24") // Invalidity Date
-				issuedTo = InvalityDateExtension();
+				formatted = InvalityDateExtension();
 			else if(base.Oid.Value == "2.5.29.32") // Certificate Policies
-				issuedTo = CertificatePolicies(multiLine);
+				formatted = CertificatePolicies(multiLine);
 			else if(base.Oid.Value == "1.3.6.1.5.5.7.1.3") // IssuerDeclaration
-				issuedTo = IssuerDeclaration(multiLine);
+				formatted = IssuerDeclaration(multiLine);
 			else if(base.Oid.FriendlyName != string.Empty) // we have a friendly name
-				issuedTo = base.Format(multiLine);
+				formatted = base.Format(multiLine);
 			else 
-				issuedTo = Unknown(multiLine);
-			return issuedTo;
+				formatted = Unknown(multiLine);
+			return formatted;
 		}
 
 		private string OidFiendlyName()
 		{
-			ArrayList Local1OidValues = new ArrayList();
-			Local1OidValues.Add("2.5.29.9");
-			Local1OidValues.Add("Atrybuty katalogu podmiotu");
-			Local1OidValues.Add("2.5.29.24");
-			Local1OidValues.Add("Data zgłoszenia");
-			Local1OidValues.Add("2.5.29.32");
-			Local1OidValues.Add("Zasady certyfikatu");
-			Local1OidValues.Add("1.3.6.1.5.5.7.1.3");
-			Local1OidValues.Add("Deklaracja wydawcy");
+			ArrayList oidFriendlyNames = new ArrayList();
+			oidFriendlyNames.Add("2.5.29.9");
+			oidFriendlyNames.Add("Atrybuty katalogu podmiotu");
+			oidFriendlyNames.Add("2.5.29.24");
+			oidFriendlyNames.Add("Data zgłoszenia");
+			oidFriendlyNames.Add("2.5.29.32");
+			oidFriendlyNames.Add("Zasady certyfikatu");
+			oidFriendlyNames.Add("1.3.6.1.5.5.7.1.3");
+			oidFriendlyNames.Add("Deklaracja wydawcy");
 			string friendlyName = "Nieznane";
-			int i = Local1OidValues.IndexOf(base.Oid.Value);
+			int i = oidFriendlyNames.IndexOf(base.Oid.Value);
 			if(i > -1)
-				friendlyName = (string) Local1OidValues[i + 1];
+				friendlyName = (string) oidFriendlyNames[i + 1];
 			else if(base.Oid.FriendlyName != string.Empty)
 				friendlyName = base.Oid.FriendlyName;
 			return friendlyName;
