@@ -80,7 +80,7 @@ namespace Cryptography2.Certificates
 
         private void FormStore_Load(object sender, EventArgs e)
         {
-            TimeZoneConverter TimeZone = new TimeZoneConverter();
+            TimeZoneConverter timeZoneConverter = new TimeZoneConverter();
             DateTime date;
 
             // This local hides the x509 field, so loading leaves the field untouched.
@@ -97,8 +97,8 @@ namespace Cryptography2.Certificates
 
                 listViewItem = new ListViewItem(cert.SubjectSimplyName);
                 listViewItem.SubItems.Add(cert.IssuerSimplyName);
-                TimeZone = new TimeZoneConverter();
-                date = TimeZone.ToLocalTime(cert.NotAfter.ToLocalTime());
+                timeZoneConverter = new TimeZoneConverter();
+                date = timeZoneConverter.ToLocalTime(cert.NotAfter.ToLocalTime());
                 listViewItem.SubItems.Add(date.ToLongDateString());
                 listViewItem.SubItems.Add(cert.FriendlyName);
                 listViewItem.ImageIndex = 0;
@@ -212,9 +212,9 @@ namespace Cryptography2.Certificates
 
             if (x509 != null)
             {
-                CertificateDialog cert = new CertificateDialog(new Certificate(x509));
-                cert.ShowDialog();
-                cert.Dispose();
+                CertificateDialog dialog = new CertificateDialog(new Certificate(x509));
+                dialog.ShowDialog();
+                dialog.Dispose();
             }
         }
 
