@@ -38,13 +38,13 @@ namespace Cryptography2.CSP
         public static RSACryptoServiceProvider GetRSACSP(X509Certificate2 x509, System.IntPtr parentWindowHandle, SecureString password)
         {
             const uint CERT_KEY_PROV_INFO_PROP_ID = 2;            
-            int iRet = 0;
+            int provInfoSize = 0;
             RSACryptoServiceProvider rsaCsp = null;
 
             try
             {
                 // first call of the function allows to get the the buffer size
-                if (!CertGetCertificateContextProperty(x509.Handle, CERT_KEY_PROV_INFO_PROP_ID, System.IntPtr.Zero, ref iRet))
+                if (!CertGetCertificateContextProperty(x509.Handle, CERT_KEY_PROV_INFO_PROP_ID, System.IntPtr.Zero, ref provInfoSize))
                 {
                     // The call fails when the certificate carries no key-provider property, and
                     // the catch turns that into null.
@@ -52,13 +52,13 @@ namespace Cryptography2.CSP
                 }
 
                 // allocate the buffer
-                System.IntPtr pProvInfo = Marshal.AllocHGlobal(iRet);
+                System.IntPtr pProvInfo = Marshal.AllocHGlobal(provInfoSize);
 
                 CRYPT_KEY_PROV_INFO keyProvInfo;
                 try
                 {
                     // second call of the function actually get the key
-                    if (!CertGetCertificateContextProperty(x509.Handle, CERT_KEY_PROV_INFO_PROP_ID, pProvInfo, ref iRet))
+                    if (!CertGetCertificateContextProperty(x509.Handle, CERT_KEY_PROV_INFO_PROP_ID, pProvInfo, ref provInfoSize))
                     {
                         throw new System.InvalidOperationException();
                     }
