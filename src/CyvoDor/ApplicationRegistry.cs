@@ -76,7 +76,7 @@ namespace CyvoDor
                 {
                     key = Registry.CurrentUser.CreateSubKey(application);
                 }
-                key.SetValue(signerIndex, (object)index, RegistryValueKind.DWord);
+                key.SetValue(signerIndex, index, RegistryValueKind.DWord);
                 key.Close();
             }
             catch
@@ -101,7 +101,7 @@ namespace CyvoDor
             }
             try
             {
-                index = (int)key.GetValue(signerIndex, (int)-1);
+                index = (int)key.GetValue(signerIndex, -1);
                 key.Close();
             }
             catch
@@ -127,7 +127,7 @@ namespace CyvoDor
                 {
                     key = Registry.CurrentUser.CreateSubKey(application);
                 }
-                key.SetValue(ntpIndex, (object)index, RegistryValueKind.DWord);
+                key.SetValue(ntpIndex, index, RegistryValueKind.DWord);
                 key.Close();
             }
             catch
@@ -152,7 +152,7 @@ namespace CyvoDor
             }
             try
             {
-                index = (int)key.GetValue(ntpIndex, (int)0);
+                index = (int)key.GetValue(ntpIndex, 0);
                 key.Close();
             }
             catch
@@ -175,7 +175,7 @@ namespace CyvoDor
                 key = Registry.CurrentUser.CreateSubKey(string.Format(@"{0}\{1}", application, repositoryCRL));
                 for (int i = 0; i < items.Count; i++)
                 {
-                    key.SetValue(string.Format(@"{0}", items[i].Text), items[i].SubItems[1].Text);
+                    key.SetValue(items[i].Text, items[i].SubItems[1].Text);
                 }
                 key.Close();
             }
@@ -253,7 +253,7 @@ namespace CyvoDor
             }
             try
             {
-                int valueInt = (int)key.GetValue(crlRefreshAtStart, (int)0);
+                int valueInt = (int)key.GetValue(crlRefreshAtStart, 0);
                 atStart = (valueInt == 1);
                 key.Close();
             }
@@ -304,7 +304,7 @@ namespace CyvoDor
             }
             try
             {
-                int valueInt = (int)key.GetValue(crlRefreshCloseAfter, (int)0);
+                int valueInt = (int)key.GetValue(crlRefreshCloseAfter, 0);
                 closeAfter = (valueInt == 1);
                 key.Close();
             }
@@ -328,12 +328,12 @@ namespace CyvoDor
                 {
                     RegistryKey subKey = Registry.CurrentUser.CreateSubKey(string.Format(@"{0}\{1}\{2}", application, repositoryTSA, items[i].Text));
 
-                    subKey.SetValue(string.Format(@"{0}", policy), items[i].SubItems[1].Text);
-                    subKey.SetValue(string.Format(@"{0}", address), items[i].SubItems[2].Text);
+                    subKey.SetValue(policy, items[i].SubItems[1].Text);
+                    subKey.SetValue(address, items[i].SubItems[2].Text);
                     subKey.SetValue(authorize, (int)items[i].Tag, RegistryValueKind.DWord);
                     if ((int)items[i].Tag == 2)
                     {
-                        subKey.SetValue(string.Format(@"{0}", authorizationCertificate), items[i].SubItems[3].Tag);
+                        subKey.SetValue(authorizationCertificate, items[i].SubItems[3].Tag);
                     }
                     if (items[i].SubItems[4].Text.ToUpper() == "TAK")
                     {
@@ -516,7 +516,7 @@ namespace CyvoDor
                         if (cert.Type.Value == X509Type.Qualified)
                         {
                             string textCert = string.Format("{0} (Kwalifikowany, ważny do: {1})", cert.SubjectSimplyName, cert.GetExpirationDateString());
-                            SignerComboBoxItem cBoxItem = new SignerComboBoxItem(textCert, cert.X509Certificate2.Thumbprint.ToString());
+                            SignerComboBoxItem cBoxItem = new SignerComboBoxItem(textCert, cert.X509Certificate2.Thumbprint);
                             items.Add(cBoxItem);
                         }
                         cert.Reset();
@@ -670,7 +670,7 @@ namespace CyvoDor
             }
             try
             {
-                int valueInt = (int)key.GetValue(checkUpdates, (int)0);
+                int valueInt = (int)key.GetValue(checkUpdates, 0);
                 dontCheck = (valueInt == 1);
                 key.Close();
             }
