@@ -479,9 +479,9 @@ namespace CyvoDor
 
                 // Hora local a UTC
                 TimeZoneConverter timeZoneTo = new TimeZoneConverter();
-                DateTime localTime = timeZoneTo.ToUniversalTime(signingTime);
+                DateTime universalTime = timeZoneTo.ToUniversalTime(signingTime);
 
-                SigningTimeProperty signingTimeProperty = new SigningTimeProperty("xades", signingTime, signingTime - localTime);
+                SigningTimeProperty signingTimeProperty = new SigningTimeProperty("xades", signingTime, signingTime - universalTime);
                 signedSignatureProperties.AppendChild(xmlDocument.ImportNode(signingTimeProperty.GetXml(), true));
 
 
@@ -704,8 +704,8 @@ namespace CyvoDor
 
             try
             {
-                string[] as1 = { "." };
-                string[] output = signature.Signature.Id.Split(as1, StringSplitOptions.None);
+                string[] separator = { "." };
+                string[] output = signature.Signature.Id.Split(separator, StringSplitOptions.None);
 
                 // Whit version
                 version = Convert.ToInt32(output[1].Substring(1));
@@ -732,8 +732,8 @@ namespace CyvoDor
 
             try
             {
-                string[] as1 = { "." };
-                string[] output = signedXml.Signature.Id.Split(as1, StringSplitOptions.None);
+                string[] separator = { "." };
+                string[] output = signedXml.Signature.Id.Split(separator, StringSplitOptions.None);
 
 
                 // rest version number
@@ -990,9 +990,9 @@ namespace CyvoDor
                                     X509Type certificateType = new Certificate(x509).Type.Value;
 
                                     // X509 TSA Certificate
-                                    X509Type certificateType2 = new Certificate(timestamp.X509Tsa).Type.Value;
+                                    X509Type tsaCertificateType = new Certificate(timestamp.X509Tsa).Type.Value;
 
-                                    if (certificateType == X509Type.Qualified && certificateType2 != X509Type.QualifiedTSA )
+                                    if (certificateType == X509Type.Qualified && tsaCertificateType != X509Type.QualifiedTSA )
                                     {
                                         status = SignProcessStatus.NotQualifiedTimeStamp;
                                         return status;
@@ -1215,9 +1215,9 @@ namespace CyvoDor
                                     X509Type certificateType = new Certificate(x509).Type.Value;
 
                                     // X509 TSA Certificate
-                                    X509Type certificateType2 = new Certificate(timestamp.X509Tsa).Type.Value;
+                                    X509Type tsaCertificateType = new Certificate(timestamp.X509Tsa).Type.Value;
 
-                                    if (certificateType == X509Type.Qualified && certificateType2 != X509Type.QualifiedTSA)
+                                    if (certificateType == X509Type.Qualified && tsaCertificateType != X509Type.QualifiedTSA)
                                     {
                                         status = SignProcessStatus.NotQualifiedTimeStamp;
                                         return status;
