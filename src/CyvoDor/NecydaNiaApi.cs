@@ -175,10 +175,8 @@ namespace CyvoDor
                 signingTimeProperty.LoadXml((XmlElement)signature.GetXml().GetElementsByTagName("SigningTime", "http://uri.etsi.org/01903/v1.3.2#")[0]);
 
 
-                TimeSpan time = (TimeSpan)signingTimeProperty.Offset;
-
                 // Check offset DateTime value (second)
-                if (time.TotalSeconds != 3600.0 && signingTimeProperty.Offset.TotalSeconds != 7200.0)
+                if (signingTimeProperty.Offset.TotalSeconds != 3600.0 && signingTimeProperty.Offset.TotalSeconds != 7200.0)
                 {
                     status = SignatureAttributesStatus.BadFormat;
                 }
