@@ -2926,7 +2926,7 @@ namespace CyvoDor
 			Certificate nodeCertificate = new Certificate(signature.x509);
 
 			// text wezla
-			string nodeText = String.Format("{0} ({1}", nodeCertificate.SubjectSimplyName, ((int) nodeCertificate.Type.Value == 0 ? "Kwalifikowany" : "Komercyjny"));
+			string nodeText = String.Format("{0} ({1}", nodeCertificate.SubjectSimplyName, (nodeCertificate.Type.Value == X509Type.Qualified ? "Kwalifikowany" : "Komercyjny"));
 
 			string signDateTime = String.Empty;
 			if(signature.verificationOnSigningTime)
@@ -3541,7 +3541,7 @@ namespace CyvoDor
 		private string SignPrompt(X509Certificate2 x509, SignatureType signatureType, bool signatureWithTtimestamp, int referencesCount)
 		{
 			Cryptography2.Certificates.Certificate certificate = new Cryptography2.Certificates.Certificate(x509);
-			string prompt = String.Format("Kontynuacja operacji jest równoważna ze złożeniem bezpiecznego elektronicznego podpisu\r\n{0}zgodnego z ustawą o podpisie elektronicznym z dnia 18 września 2001r", ((int) certificate.Type.Value == 0 ? "kwalifikowanego " : String.Empty));
+			string prompt = String.Format("Kontynuacja operacji jest równoważna ze złożeniem bezpiecznego elektronicznego podpisu\r\n{0}zgodnego z ustawą o podpisie elektronicznym z dnia 18 września 2001r", (certificate.Type.Value == X509Type.Qualified ? "kwalifikowanego " : String.Empty));
 			prompt = String.Format("{0}{1}", prompt, (signatureWithTtimestamp ? "\r\ni oznaczenie podpisu znacznikiem czasu.\r\n\r\n" : ".\r"));
 			prompt = String.Format("{0}{1}{2}", prompt, (signatureType == Cryptography2.XAdES.SignatureType.Countersignature ? "Ilość podpisów do kontrasygnowania: " : "Ilość referencji dokumentu do podpisania: "), referencesCount);
 			prompt = String.Format("{0}{1}", prompt, (signatureType == Cryptography2.XAdES.SignatureType.Countersignature ? "\r\n\r\nCzy chcesz złożyć kontrasygnatę?" : "\r\n\r\nCzy chcesz złożyć podpis?"));
