@@ -321,7 +321,7 @@ namespace CyvoDor
             storeDialog = new StoreDialog ( System.Security.Cryptography.X509Certificates.StoreName.My, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, System.Security.Cryptography.X509Certificates.StoreName.CertificateAuthority, System.Security.Cryptography.X509Certificates.StoreLocation.CurrentUser, string.Empty, true, false );
 
          if ( storeDialog.ShowDialog ( ) == DialogResult.OK )
-            this.authorizationCertificateFingerprint = storeDialog.Certificate.X509Certificate2.Thumbprint.ToString ( );
+            this.authorizationCertificateFingerprint = storeDialog.Certificate.X509Certificate2.Thumbprint;
          storeDialog.Dispose ( );
       }
 

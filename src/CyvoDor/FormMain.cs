@@ -1852,14 +1852,14 @@ namespace CyvoDor
 			{
 				this.Cursor = Cursors.WaitCursor;
 
-				string message = String.Format("Wskazany dokument {0} \r\nnie zawiera podpisów lub jest niepoprawny.\r\n\r\nDokument nie zostanie otwarty.", this.openFileDialog.FileName.ToString());
+				string message = String.Format("Wskazany dokument {0} \r\nnie zawiera podpisów lub jest niepoprawny.\r\n\r\nDokument nie zostanie otwarty.", this.openFileDialog.FileName);
 
-				if(DocumentOpen(this.openFileDialog.FileName.ToString(), ref message))
+				if(DocumentOpen(this.openFileDialog.FileName, ref message))
 				{
 					string directory = Path.GetDirectoryName(openFileDialog.FileName);
 					Directory.SetCurrentDirectory(directory);
 
-					this.documentStatus = VerifyDocument(this.openFileDialog.FileName.ToString());
+					this.documentStatus = VerifyDocument(this.openFileDialog.FileName);
 
 					if(this.documentStatus != DocumentStatus.BadFormat)
 					{
@@ -1933,7 +1933,7 @@ namespace CyvoDor
 				FormMain.TreeViewDocumentTag document = (FormMain.TreeViewDocumentTag) this.treeViewDocument.Nodes[0].Tag;
 
 				// sprawdzenie czy wszystkie wskazane pliki znajduja sie w tej samej lokalizacji co dokument
-				if(document.path != FileIO.FilePath(openFileDialog.FileNames[0].ToString()))
+				if(document.path != FileIO.FilePath(openFileDialog.FileNames[0]))
 				{
 					string message = String.Format("Wskazane referencje nie znajdują się w lokalizacji tworzonego dokumentu.\r\nPrzenieś wskazane referencje do lokalizacji {0}\r\n i dodaj do dokumentu.\r\n\r\nReferencje nie zostaną dodane do dokumentu.", document.path);
 					MessageBox.Show(message, "Błędna lokalizacja wskazanych referencji", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -2384,7 +2384,7 @@ namespace CyvoDor
 				for(int i = 0; i < this.comboBoxSigners.Items.Count; i++)
 				{
 					item = (SignerComboBoxItem) this.comboBoxSigners.Items[i];
-					signerExists = item.Tag.ToString() == storeDialog.Certificate.X509Certificate2.Thumbprint.ToString();
+					signerExists = item.Tag.ToString() == storeDialog.Certificate.X509Certificate2.Thumbprint;
 					if(signerExists)
 						break;
 				}
@@ -3006,7 +3006,7 @@ namespace CyvoDor
 					if(((FormMain.SignatureInfo) signatures[j - 1]).signingTimeUtc < ((FormMain.SignatureInfo) signatures[j]).signingTimeUtc)
 					{
 						signatureInfo = (FormMain.SignatureInfo) signatures[j - 1];
-						signatures[j - 1] = (FormMain.SignatureInfo) signatures[j];
+						signatures[j - 1] = signatures[j];
 						signatures[j] = signatureInfo;
 					}
 				}
@@ -3623,7 +3623,7 @@ namespace CyvoDor
 					if((x509 != null) && (authorize == 2) && (x509TSAAuthorizing == null))
 					{
 						// zginal certyfikat do znakowania czasem
-						string message = String.Format("Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.");
+						string message = "Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.";
 						MessageBox.Show(message, "Podpisywanie", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					}
 				}
@@ -3646,7 +3646,7 @@ namespace CyvoDor
 				}
 				else
 				{
-					message = String.Format("Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.");
+					message = "Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.";
 				}
 
 				MessageBox.Show(message, "Podpisywanie", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
@@ -3731,7 +3731,7 @@ namespace CyvoDor
 					if((x509 != null) && (authorize == 2) && (x509TSAAuthorizing == null))
 					{
 						// zginal certyfikat do znakowania czasem
-						string message = String.Format("Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.");
+						string message = "Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.";
 						MessageBox.Show(message, "Podpisywanie", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 					}
 				}
@@ -3754,7 +3754,7 @@ namespace CyvoDor
 				}
 				else
 				{
-					message = String.Format("Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.");
+					message = "Wystąpił błąd w trakcie podpisywania.\r\nBrak certyfikatu uwierzytelniającego do znakowania czasem.\r\n\r\nZweryfikuj konfigurację wybranego Urzędu Znakowania Czasem i spróbuj ponownie.";
 				}
 
 				MessageBox.Show(message, "Podpisywanie", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);

@@ -17,7 +17,7 @@ namespace CyvoDor
 
 			if (arg.Length > 0)
 			{
-				SingleInstance.Run(new CyvoDor.FormMain(arg[0].ToString()));
+				SingleInstance.Run(new CyvoDor.FormMain(arg[0]));
 			}
 			else
 			{
