@@ -1813,8 +1813,6 @@ namespace CyvoDor
 		//
 		private void buttonDocumentOpen_Click(object sender, System.EventArgs e)
 		{
-			NecydaNiaApi api = new NecydaNiaApi();
-
 			// konfiguracja okna dialogowego
 			this.openFileDialog.Title = "Otwieranie dokumentu";
 			this.openFileDialog.Filter = "Dokumenty programu SYMERA.Quavelio (*.sxml)|*.sxml";
@@ -2244,9 +2242,6 @@ namespace CyvoDor
 
 		private void buttonSignDetails_Click(object sender, System.EventArgs e)
 		{
-			NecydaNiaApi api = new NecydaNiaApi();
-
-
 			//lista referencji dokumentu
 			ArrayList references = new ArrayList();
 			ArrayList digestValues = new ArrayList();
@@ -3552,8 +3547,6 @@ namespace CyvoDor
 		// zdarzenie wywołane naciśnięciem przycisku Podpisz
 		private void buttonSign_Click(object sender, System.EventArgs e)
 		{
-			NecydaNiaApi crypto = new NecydaNiaApi();
-
 			this.buttonSign.Enabled = false;
 			this.buttonCountersign.Enabled = false;
 
@@ -3665,8 +3658,6 @@ namespace CyvoDor
 		// zdarzenie wywołane naciśnięciem przycisku Kontrasygnuj
 		private void buttonCountersign_Click(object sender, System.EventArgs e)
 		{
-			NecydaNiaApi crypto = new NecydaNiaApi();
-
 			this.buttonSign.Enabled = false;
 			this.buttonCountersign.Enabled = false;
 
