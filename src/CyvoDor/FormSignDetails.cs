@@ -30,7 +30,7 @@ using System.Text;
 			InitializeComponent();
 
 			this.document = document;
-			this.documentStatus = (Cryptography2.XAdES.DocumentStatus) Enum.Parse(typeof(Cryptography2.XAdES.DocumentStatus),documentStatus.ToString());
+			this.documentStatus = (Cryptography2.XAdES.DocumentStatus) documentStatus;
 			this.references=references;
 			this.referenceDigestValues=referenceDigestValues;
 			this.signatureInfo=signatureInfo;
