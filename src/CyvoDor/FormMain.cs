@@ -2619,15 +2619,15 @@ namespace CyvoDor
 		// zdarzenie wywołane naciśnięciem przycisku Aktualizuj
 		private void buttonCRLRefresh_Click(object sender, System.EventArgs e)
 		{
-			string[] cRLs = new string[this.listViewCRL.Items.Count];
+			string[] crlDistributionPoints = new string[this.listViewCRL.Items.Count];
 			for(int i = 0; i < this.listViewCRL.Items.Count; i++)
 			{
-				cRLs[i] = this.listViewCRL.Items[i].SubItems[1].Text;
+				crlDistributionPoints[i] = this.listViewCRL.Items[i].SubItems[1].Text;
 			}
 
 			bool closeAfter = this.checkBoxCloseAfterCrl.Checked;
 
-			FormCrlRefresh formCrlRefresh = new FormCrlRefresh(cRLs, ref closeAfter, this.proxy);
+			FormCrlRefresh formCrlRefresh = new FormCrlRefresh(crlDistributionPoints, ref closeAfter, this.proxy);
 			formCrlRefresh.ShowDialog();
 			this.checkBoxCloseAfterCrl.Checked = formCrlRefresh.CloseAfter;
 
