@@ -120,7 +120,7 @@ namespace Cryptography2.ASN
         public static byte[] IntegerEncode(Int64 value)
         {
             MemoryStream stream = new MemoryStream();
-            stream.WriteByte(0x02);
+            stream.WriteByte((byte)DataTypes.Integer);
             stream.WriteByte(0x00);
             for (int i = 7; i > -1; i--)
             {
@@ -197,7 +197,7 @@ namespace Cryptography2.ASN
         public static byte[] OidEncode(string oid)
         {
             MemoryStream stream = new MemoryStream();
-            stream.WriteByte(0x06);
+            stream.WriteByte((byte)DataTypes.ObjectIdentifier);
             stream.WriteByte(0x00);
             string[] parts = oid.Split('.');
             if (parts.Length < 2)
@@ -241,15 +241,15 @@ namespace Cryptography2.ASN
             value = String.Format("{0}.{1}", firstByte / 40, firstByte % 40);
             while (stream.Position < stream.Length)
             {
-                UInt64 a = 0;
+                UInt64 arc = 0;
                 do
                 {
                     firstByte = (byte)stream.ReadByte();
-                    a = a << 7;
-                    a = a + (UInt64)(firstByte & ((1 << 7) - 1));
+                    arc = arc << 7;
+                    arc = arc + (UInt64)(firstByte & ((1 << 7) - 1));
                 }
                 while ((firstByte & 0x80) != 0);
-                value = String.Format("{0}.{1}", value, a);
+                value = String.Format("{0}.{1}", value, arc);
             }
             stream.Close();
             return (value);
@@ -363,9 +363,9 @@ namespace Cryptography2.ASN
         public static DateTime GeneralizedTimeDecode(byte[] data)
         {
             Int64 count = 0;
-            Int32 count2 = DataLengthDecode(data, ref count);
+            Int32 length = DataLengthDecode(data, ref count);
             string gtStr = System.Text.Encoding.ASCII.GetString(
-                    data, (Int32)count+1, count2);
+                    data, (Int32)count+1, length);
             
             Int32 year = Int32.Parse(gtStr.Substring(0, 4));
             Int32 month = Int32.Parse(gtStr.Substring(4, 2));
@@ -393,7 +393,7 @@ namespace Cryptography2.ASN
             {
                 for (int y = 7; y > -1; y--)
                 {
-                    if ((data[i] & ((byte)Math.Pow((double)2, (double)y))) != 0)
+                    if ((data[i] & ((byte)Math.Pow(2, y))) != 0)
                     {
                         stream.WriteByte((byte)bitCount);
                     }
