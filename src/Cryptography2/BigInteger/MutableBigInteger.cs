@@ -91,10 +91,10 @@ namespace Cryptography2.BigInteger
         {
 
             offset = intLen = 0;
-            int values, end;
-            for (values = 0, end = value.Length; values < end; values++)
+            int index, end;
+            for (index = 0, end = value.Length; index < end; index++)
             {
-                value[values] = 0;
+                value[index] = 0;
             }
 
         }
@@ -396,7 +396,7 @@ namespace Cryptography2.BigInteger
                 q[offset--] = (int)difference;
                 // The borrow is the product's high word, plus 1 when the low-word subtraction
                 // wrapped.
-                carry = (long)BigInteger.UnsignedLongRightShiftOperator(product, 32) +
+                carry = BigInteger.UnsignedLongRightShiftOperator(product, 32) +
                          (((difference & LONG_MASK) > ((~(int)product) & LONG_MASK)) ? 1 : 0);
             }
             return (int)carry;
@@ -526,7 +526,7 @@ namespace Cryptography2.BigInteger
             int[] div = new int[b.intLen];
             for (int j = 0; j < b.intLen; j++)
                 div[j] = b.value[b.offset+j];
-            int intLenLocal = b.intLen;
+            int divLen = b.intLen;
 
             if (rem.value.Length < (intLen + 1))
             {
@@ -541,7 +541,7 @@ namespace Cryptography2.BigInteger
             int remLen = rem.intLen;
 
             // Quotient word count: a 5-word dividend over a 2-word divisor gives 4.
-            int nlen = remLen - intLenLocal + 1;
+            int nlen = remLen - divLen + 1;
 
             // Set up the quotient value
             if (quotient.value.Length < nlen)
@@ -558,7 +558,7 @@ namespace Cryptography2.BigInteger
             // shifted alike, so the quotient is unchanged.
             if (shift > 0)
             {
-                BigInteger.PrimitiveLeftShift(div, intLenLocal, shift);
+                BigInteger.PrimitiveLeftShift(div, divLen, shift);
                 rem.LeftShift(shift);
             }
 
@@ -640,7 +640,7 @@ namespace Cryptography2.BigInteger
                 // Multiply and subtract
                 rem.value[i + rem.offset] = 0;
                 // With the top word zeroed first, the borrow compares directly against nh.
-                int borrow = Mulsub(rem.value, div, qhat, intLenLocal, i + rem.offset);
+                int borrow = Mulsub(rem.value, div, qhat, divLen, i + rem.offset);
 
                 // Both sides are sign-flipped for unsigned order; a borrow above nh means the
                 // estimate was one too large, so the divisor is added back once and Divadd's carry
