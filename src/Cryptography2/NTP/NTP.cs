@@ -18,7 +18,7 @@ namespace Cryptography2.NTP
 		private bool status=true;
 
 		// Zapytanie w formacie RFC-2030 SNTPv4
-		private byte[] ntpMessage = new byte[48];
+		private byte[] ntpMessage = new byte[ntpMessageLength];
 
 		// Długość odpowiedzi SNTP
 		const int ntpMessageLength=48;
@@ -373,7 +373,7 @@ namespace Cryptography2.NTP
 		public DateTime DateTimeFromMilliSeconds(ulong milliSeconds)
 		{
 			return new DateTime(1900,1,1) + 
-				TimeSpan.FromMilliseconds ((double)milliSeconds);
+				TimeSpan.FromMilliseconds (milliSeconds);
 		}
 
 		/// <summary>
@@ -486,15 +486,15 @@ namespace Cryptography2.NTP
 			ulong IntegerPart = milliSeconds / 1000;
 			ulong FractionalPart = (milliSeconds % 1000) * 0x100000000L / 1000;
 			for(int i = 0; i < 4; ++i)
-				ntpMessage[40+i] = (byte)(IntegerPart >> ((3-i) * 8));
+				ntpMessage[(int)DataOffset.TransmitTimestamp + i] = (byte)(IntegerPart >> ((3-i) * 8));
 			for(int i = 0; i < 4; ++i)
-				ntpMessage[44+i] = (byte)(FractionalPart >> ((3-i) * 8));
+				ntpMessage[(int)DataOffset.TransmitTimestamp + 4 + i] = (byte)(FractionalPart >> ((3-i) * 8));
 		}
 
 		// Metoda konwertująca wartość w postaci milisekund na obiekt DateTime
 		private DateTime DateTimeFromMillisecunds(ulong milliseconds)
 		{
-			TimeSpan time = TimeSpan.FromMilliseconds((double)milliseconds);
+			TimeSpan time = TimeSpan.FromMilliseconds(milliseconds);
 			DateTime origine = new DateTime(1900,1,1,0,0,0);
 			return origine + time;
 		}
