@@ -152,10 +152,10 @@ namespace Cryptography2.RFC3161
 		{
 			// HashAlorithm + HashedMessage
 			MemoryStream ms = new MemoryStream();
-			ms.WriteByte((byte)0x30);		// MessageImprint Seq
+			ms.WriteByte(0x30);		// MessageImprint Seq
 			ms.WriteByte(0x00);             //  |
 
-			ms.WriteByte((byte)0x30);		// AlgoritmIdentifier Seq
+			ms.WriteByte(0x30);		// AlgoritmIdentifier Seq
 			ms.WriteByte(0x00);             //  |
 		
 			foreach(byte b in ASNProcessor.OidEncode(pszObjId))			// MessageImprint value
@@ -196,7 +196,7 @@ namespace Cryptography2.RFC3161
 			try
 			{
 				MemoryStream ms = new MemoryStream();
-				ms.WriteByte((byte)0x30);			// TimeStampReq base SEQ
+				ms.WriteByte(0x30);			// TimeStampReq base SEQ
 				ms.WriteByte(0x00);					//	|
 
 				foreach(byte b in ASNProcessor.IntegerEncode(request.version))	// TimeStampReq.version
