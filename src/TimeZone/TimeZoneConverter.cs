@@ -227,11 +227,11 @@ namespace TimeZone
             try
             {
                 TIME_ZONE_INFORMATION timeZoneInformation = GetTimeZoneInformation(GetTimeZoneTZI(timeZoneName));
-                // Here localTime holds the UTC input, and univTime receives the local result.
-                SYSTEMTIME localTime = DateTimeToSystemTime(dateTime);
-                SYSTEMTIME univTime;
-                SystemTimeToTzSpecificLocalTime(ref timeZoneInformation, ref localTime, out univTime);
-                localDateTime = SystemTimeToDateTime(ref univTime);
+                // Here univTime holds the UTC input, and localTime receives the local result.
+                SYSTEMTIME univTime = DateTimeToSystemTime(dateTime);
+                SYSTEMTIME localTime;
+                SystemTimeToTzSpecificLocalTime(ref timeZoneInformation, ref univTime, out localTime);
+                localDateTime = SystemTimeToDateTime(ref localTime);
             }
             catch
             {
