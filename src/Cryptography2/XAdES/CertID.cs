@@ -134,7 +134,7 @@ namespace Cryptography2.XAdES
 			this.certDigest					= new DigestAlgAndValue();
 			this.issuerSerial				= new X509IssuerSerial();
 
-			XmlAttribute attribute = ((XmlElement)value).GetAttributeNode("URI");
+			XmlAttribute attribute = value.GetAttributeNode("URI");
 			this.uri = attribute != null ? attribute.InnerText : string.Empty;
 			
 			// Set cert digest

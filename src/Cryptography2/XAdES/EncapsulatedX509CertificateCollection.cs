@@ -10,16 +10,16 @@ namespace Cryptography2.XAdES
 
 		public static EncapsulatedX509CertificateCollection ReadOnly(EncapsulatedX509CertificateCollection certificates)
 		{
-			EncapsulatedX509CertificateCollection newSigningCertificateV2 = new EncapsulatedX509CertificateCollection();
+			EncapsulatedX509CertificateCollection readOnlyCertificates = new EncapsulatedX509CertificateCollection();
 			if(certificates.certificates != null)
 			{
-				newSigningCertificateV2.certificates = ArrayList.ReadOnly(certificates.certificates);
+				readOnlyCertificates.certificates = ArrayList.ReadOnly(certificates.certificates);
 			}
 			else
 			{
-				newSigningCertificateV2.certificates = ArrayList.ReadOnly(new ArrayList());
+				readOnlyCertificates.certificates = ArrayList.ReadOnly(new ArrayList());
 			}
-			return newSigningCertificateV2;
+			return readOnlyCertificates;
 		}
 
 		public EncapsulatedX509CertificateCollection()

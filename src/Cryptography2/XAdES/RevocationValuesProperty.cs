@@ -75,13 +75,13 @@ namespace Cryptography2.XAdES
 		{
 			get
 			{
-				ArrayList crlValues = new ArrayList();
+				ArrayList ocspValues = new ArrayList();
 				foreach(object revocationValue in this.revocationValues)
 				{
 					if(revocationValue is EncapsulatedOCSPValue)
-						crlValues.Add((EncapsulatedOCSPValue)revocationValue);
+						ocspValues.Add(revocationValue);
 				}
-				return ArrayList.ReadOnly(crlValues);
+				return ArrayList.ReadOnly(ocspValues);
 			}
 		}
 		
@@ -96,7 +96,7 @@ namespace Cryptography2.XAdES
 				foreach(object revocationValue in this.revocationValues)
 				{
 					if(revocationValue is OtherValue)
-						otherValues.Add((OtherValue)revocationValue);
+						otherValues.Add(revocationValue);
 				}
 				return ArrayList.ReadOnly(otherValues);
 			}
@@ -134,30 +134,30 @@ namespace Cryptography2.XAdES
 			this.id = attribute != null ? attribute.InnerText : string.Empty;
 			
 			// Gets CRL values
-			XmlNodeList encapsulatedCRLValues = this.element.GetElementsByTagName("EncapsulatedCRLValue", "http://uri.etsi.org/01903/v1.3.2#");
-			if(encapsulatedCRLValues.Count > 0)
+			XmlNodeList valueElements = this.element.GetElementsByTagName("EncapsulatedCRLValue", "http://uri.etsi.org/01903/v1.3.2#");
+			if(valueElements.Count > 0)
 			{
-				foreach(XmlElement encapsulatedCRLValue in encapsulatedCRLValues)
+				foreach(XmlElement encapsulatedCRLValue in valueElements)
 				{
 					this.revocationValues.Add(new EncapsulatedCRLValue(encapsulatedCRLValue));
 				}
 			}
 			
 			// Gets OCSP values
-			encapsulatedCRLValues = this.element.GetElementsByTagName("EncapsulatedOCSPValue", "http://uri.etsi.org/01903/v1.3.2#");
-			if(encapsulatedCRLValues.Count > 0)
+			valueElements = this.element.GetElementsByTagName("EncapsulatedOCSPValue", "http://uri.etsi.org/01903/v1.3.2#");
+			if(valueElements.Count > 0)
 			{
-				foreach(XmlElement encapsulatedOCSPValue in encapsulatedCRLValues)
+				foreach(XmlElement encapsulatedOCSPValue in valueElements)
 				{
 					this.revocationValues.Add(new EncapsulatedOCSPValue(encapsulatedOCSPValue));
 				}
 			}
 
 			// Gets other values
-			encapsulatedCRLValues = this.element.GetElementsByTagName("OtherValue", "http://uri.etsi.org/01903/v1.3.2#");
-			if(encapsulatedCRLValues.Count > 0)
+			valueElements = this.element.GetElementsByTagName("OtherValue", "http://uri.etsi.org/01903/v1.3.2#");
+			if(valueElements.Count > 0)
 			{
-				foreach(XmlElement otherValue in encapsulatedCRLValues)
+				foreach(XmlElement otherValue in valueElements)
 				{
 					this.revocationValues.Add(new OtherValue(otherValue));
 				}

@@ -54,15 +54,15 @@ namespace Cryptography2.XAdES
 		{
 			get
 			{
-				ArrayList encapsulatedTimeStamp = new ArrayList();
+				ArrayList encapsulatedTimeStamps = new ArrayList();
 				foreach(object obj in this.timeStamps)
 				{
 					if (obj is EncapsulatedTimeStamp)
 					{
-						encapsulatedTimeStamp.Add((EncapsulatedTimeStamp) (obj));
+						encapsulatedTimeStamps.Add(obj);
 					}
 				}
-				return ArrayList.ReadOnly(encapsulatedTimeStamp);
+				return ArrayList.ReadOnly(encapsulatedTimeStamps);
 			}
 		}
 

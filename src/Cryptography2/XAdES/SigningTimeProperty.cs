@@ -73,14 +73,14 @@ namespace Cryptography2.XAdES
 
 		private string Format()
 		{
-            string year    = string.Format("{0:d4}-{1:d2}-{2:d2}", value.Year, value.Month, value.Day);
+            string date    = string.Format("{0:d4}-{1:d2}-{2:d2}", value.Year, value.Month, value.Day);
             string time    = string.Format("{0:d2}:{1:d2}:{2:d2}", value.Hour, value.Minute, value.Second);
             string offset  = "Z";
             if(this.offset != new TimeSpan(23, 59, 59))
             {
                 offset = string.Format("{0}{1:d2}:{2:d2}", this.offset.Hours < 0 || this.offset.Minutes < 0 ? "-" : "+", Math.Abs(this.offset.Hours), Math.Abs(this.offset.Minutes));
             }
-            return string.Format("{0}T{1}{2}", year, time, offset);
+            return string.Format("{0}T{1}{2}", date, time, offset);
 		}
 
 		private void GetValue()
