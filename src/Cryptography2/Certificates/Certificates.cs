@@ -131,7 +131,7 @@ namespace Cryptography2.Certificates
 			return subjectDirectoryAttributes.Trim();
 		}
 
-		private string InvalityDateExtension()
+		private string InvalidityDateExtension()
 		{
 			DateTime invalidateTime = Cryptography2.ASN.ASNProcessor.GeneralizedTimeDecode(this.RawData);
 			return string.Format("{0} {1}", invalidateTime.ToLongDateString(), invalidateTime.ToLongTimeString());
@@ -429,7 +429,7 @@ namespace Cryptography2.Certificates
 			if(base.Oid.Value == "2.5.29.9") // SubjectDirectoryAttributes
 				formatted = SubjectDirectoryAttributes(multiLine);
 			else if(base.Oid.Value == "2.5.29.24") // Invalidity Date
-				formatted = InvalityDateExtension();
+				formatted = InvalidityDateExtension();
 			else if(base.Oid.Value == "2.5.29.32") // Certificate Policies
 				formatted = CertificatePolicies(multiLine);
 			else if(base.Oid.Value == "1.3.6.1.5.5.7.1.3") // IssuerDeclaration
@@ -441,7 +441,7 @@ namespace Cryptography2.Certificates
 			return formatted;
 		}
 
-		private string OidFiendlyName()
+		private string OidFriendlyName()
 		{
 			ArrayList oidFriendlyNames = new ArrayList();
 			oidFriendlyNames.Add("2.5.29.9");
@@ -465,7 +465,7 @@ namespace Cryptography2.Certificates
 		{
 			get
 			{
-				base.Oid.FriendlyName = OidFiendlyName();
+				base.Oid.FriendlyName = OidFriendlyName();
 				return base.Oid;
 			}
 		}

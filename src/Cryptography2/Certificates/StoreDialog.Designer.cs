@@ -18,7 +18,7 @@ namespace Cryptography2.Certificates
             this.columnHeaderValidTo = new ColumnHeader();
             this.columnHeaderIssuer = new ColumnHeader();
             this.buttonCertificate = new Button();
-            this.columnHeaderFGriendlyName = new ColumnHeader();
+            this.columnHeaderFriendlyName = new ColumnHeader();
             this.columnHeaderSubject = new ColumnHeader();
             this.listViewCertificates = new ListView();
             this.imageList = new ImageList(this.components);
@@ -52,10 +52,10 @@ namespace Cryptography2.Certificates
             this.buttonCertificate.UseVisualStyleBackColor = true;
             this.buttonCertificate.Click += new System.EventHandler(this.buttonCertificate_Click);
             // 
-            // columnHeaderFGriendlyName
+            // columnHeaderFriendlyName
             // 
-            this.columnHeaderFGriendlyName.Text = "Przyjazna nazwa";
-            this.columnHeaderFGriendlyName.Width = 100;
+            this.columnHeaderFriendlyName.Text = "Przyjazna nazwa";
+            this.columnHeaderFriendlyName.Width = 100;
             // 
             // columnHeaderSubject
             // 
@@ -68,7 +68,7 @@ namespace Cryptography2.Certificates
             this.columnHeaderSubject,
             this.columnHeaderIssuer,
             this.columnHeaderValidTo,
-            this.columnHeaderFGriendlyName});
+            this.columnHeaderFriendlyName});
             this.listViewCertificates.Enabled = false;
             this.listViewCertificates.FullRowSelect = true;
             listViewGroup2.Header = "Kwalifikowane";
@@ -174,7 +174,7 @@ namespace Cryptography2.Certificates
         private ColumnHeader columnHeaderValidTo;
         private ColumnHeader columnHeaderIssuer;
         private Button buttonCertificate;
-        private ColumnHeader columnHeaderFGriendlyName;
+        private ColumnHeader columnHeaderFriendlyName;
         private ColumnHeader columnHeaderSubject;
         private ListView listViewCertificates;
         private Button buttonCancel;
