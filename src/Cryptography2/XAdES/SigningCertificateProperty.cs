@@ -130,9 +130,9 @@ namespace Cryptography2.XAdES
 					XmlElement certDigest = propertyDocument.CreateElement(this.prefix, "CertDigest", "http://uri.etsi.org/01903/v1.3.2#");
 					
 					XmlElement digestMethod = propertyDocument.CreateElement(this.xmlDSigPrefix , "DigestMethod", SignedXml.XmlDsigNamespaceUrl);
-					XmlAttribute algortihm = propertyDocument.CreateAttribute(string.Empty, "Algorithm", string.Empty);
-					algortihm.Value = certId.CertDigest.DigestMethod;
-					digestMethod.Attributes.Append(algortihm);
+					XmlAttribute algorithm = propertyDocument.CreateAttribute(string.Empty, "Algorithm", string.Empty);
+					algorithm.Value = certId.CertDigest.DigestMethod;
+					digestMethod.Attributes.Append(algorithm);
 					certDigest.AppendChild(digestMethod);
 					
 					XmlElement digestValue = propertyDocument.CreateElement(this.xmlDSigPrefix , "DigestValue", SignedXml.XmlDsigNamespaceUrl);
@@ -187,9 +187,9 @@ namespace Cryptography2.XAdES
 				XmlElement certDigest = propertyDocument.CreateElement(this.prefix, "CertDigest", "http://uri.etsi.org/01903/v1.3.2#");
 				
 				XmlElement digestMethod = propertyDocument.CreateElement(this.xmlDSigPrefix , "DigestMethod", SignedXml.XmlDsigNamespaceUrl);
-				XmlAttribute algortihm = propertyDocument.CreateAttribute(string.Empty, "Algorithm", string.Empty);
-				algortihm.Value = certID.CertDigest.DigestMethod;
-				digestMethod.Attributes.Append(algortihm);
+				XmlAttribute algorithm = propertyDocument.CreateAttribute(string.Empty, "Algorithm", string.Empty);
+				algorithm.Value = certID.CertDigest.DigestMethod;
+				digestMethod.Attributes.Append(algorithm);
 				certDigest.AppendChild(digestMethod);
 				
 				XmlElement digestValue = propertyDocument.CreateElement(this.xmlDSigPrefix , "DigestValue", SignedXml.XmlDsigNamespaceUrl);
