@@ -3533,11 +3533,11 @@ namespace CyvoDor
 			return signatureWithTimestamp;
 		}
 
-		private string SignPrompt(X509Certificate2 x509, SignatureType signatureType, bool signatureWithTtimestamp, int referencesCount)
+		private string SignPrompt(X509Certificate2 x509, SignatureType signatureType, bool signatureWithTimestamp, int referencesCount)
 		{
 			Cryptography2.Certificates.Certificate certificate = new Cryptography2.Certificates.Certificate(x509);
 			string prompt = String.Format("Kontynuacja operacji jest równoważna ze złożeniem bezpiecznego elektronicznego podpisu\r\n{0}zgodnego z ustawą o podpisie elektronicznym z dnia 18 września 2001r", (certificate.Type.Value == X509Type.Qualified ? "kwalifikowanego " : String.Empty));
-			prompt = String.Format("{0}{1}", prompt, (signatureWithTtimestamp ? "\r\ni oznaczenie podpisu znacznikiem czasu.\r\n\r\n" : ".\r"));
+			prompt = String.Format("{0}{1}", prompt, (signatureWithTimestamp ? "\r\ni oznaczenie podpisu znacznikiem czasu.\r\n\r\n" : ".\r"));
 			prompt = String.Format("{0}{1}{2}", prompt, (signatureType == Cryptography2.XAdES.SignatureType.Countersignature ? "Ilość podpisów do kontrasygnowania: " : "Ilość referencji dokumentu do podpisania: "), referencesCount);
 			prompt = String.Format("{0}{1}", prompt, (signatureType == Cryptography2.XAdES.SignatureType.Countersignature ? "\r\n\r\nCzy chcesz złożyć kontrasygnatę?" : "\r\n\r\nCzy chcesz złożyć podpis?"));
 

@@ -69,7 +69,7 @@ namespace CyvoDor
 
 
         #region ---  SIGNING CERTIFICATE ---
-        public SignatureStatus VerifySigningCertificate(SignedXml signature, X509Certificate2 certificate, ref string hashAlghoritm, ref byte[] hashValue)
+        public SignatureStatus VerifySigningCertificate(SignedXml signature, X509Certificate2 certificate, ref string hashAlgorithm, ref byte[] hashValue)
         {
             SignatureStatus status = SignatureStatus.Valid;
 
@@ -96,7 +96,7 @@ namespace CyvoDor
                 if (status == SignatureStatus.Valid)
                 {
                     // certificate hash alghoritm and value
-                    hashAlghoritm = signingCertificateProperty.CertIds[0].CertDigest.DigestMethod;
+                    hashAlgorithm = signingCertificateProperty.CertIds[0].CertDigest.DigestMethod;
                     hashValue = signingCertificateProperty.CertIds[0].CertDigest.DigestValue;
 
                     // verifica certif
